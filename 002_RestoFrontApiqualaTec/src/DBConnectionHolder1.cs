@@ -1,0 +1,87 @@
+using System.Data.SQLite;
+
+using System;
+using System.Data;
+using Resto.Front.Api.qualaTec.mono.utils;
+using System.IO;
+
+namespace Resto.Front.Api.qualaTec
+{
+
+
+    /// <summary>
+    /// Keeps one connection for the life of the holder and reopens it when it is closed or broken.
+    /// Callers that dispose or close it get it reopened on the next call.
+    /// </summary>
+    public class DBConnectionHolder1 : DbConnectionHolderI, IDisposable
+    {
+        private string dbDir;
+        private string dbFile;
+        private SQLiteConnection m_dbConnection = null;
+
+        public DBConnectionHolder1(string pathToLogs)
+        {
+            dbDir = Path.Combine(pathToLogs, "db");
+            dbFile  = Path.Combine(pathToLogs, "db", "s2p.sqlite");
+
+            DalrarelLogger.Info("Usage single politic connection for db work.");
+
+            prepareDirs();
+        }
+
+        public SQLiteConnection getConnection()
+        {
+            if (m_dbConnection == null) //множественное открытие не дает ошибок в случае see https://system.data.sqlite.org/index.html/wiki/AppNotes
+                                        //* Try not to open the database more than once every time you use a database connection.
+                                        //  Open the database, use the connection you get, then close it when you're done with it. - this implementation realized by the way.
+            {
+                // The file path is placed into the connection string without quoting.
+                m_dbConnection = new SQLiteConnection("Data Source=" + dbFile + ";Version=3;");
+            }
+
+            switch (m_dbConnection.State)
+            {
+                case ConnectionState.Closed:
+                case ConnectionState.Broken:
+                    m_dbConnection.Open();
+                    break;
+            }
+
+            if (m_dbConnection == null)
+            {
+                DalrarelLogger.Error("m_dbConnection is null!");
+
+                throw new ApplicationException("m_dbConnection is null!");
+            }
+
+            return m_dbConnection;
+        }
+
+        public string getDbPath()
+        {
+            return dbFile;
+        }
+
+        private void prepareDirs()
+        {
+            if (!Directory.Exists(dbDir))
+            {
+                Directory.CreateDirectory(dbDir);
+            }
+        }
+
+        /// <summary>
+        /// Closes the single shared connection; a later getConnection would call Open on the
+        /// disposed object.
+        /// </summary>
+        public void Dispose()
+        {
+            if (m_dbConnection != null)
+            {
+                m_dbConnection.Close();
+                m_dbConnection.Dispose();
+            }
+        }
+
+    }
+}

@@ -1,0 +1,88 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Resto.Front.Api.Data.Organization.Sections;
+using Resto.Front.Api.qualaTec.mono.processors.input.payloads;
+using Resto.Front.Api.qualaTec.mono.utils;
+
+namespace Resto.Front.Api.qualaTec.mono.processors.logic.handlers
+{
+    /// <summary>
+    /// Handles "tablesInfo": lists the tables of the host group's sections that are also known to
+    /// this terminal.
+    /// </summary>
+    public class TableInfoCommandHandler : ICommandHandler
+    {
+        public string GetCommandType()
+        {
+            return "tablesInfo";
+        }
+
+        public Type GetPayloadType()
+        {
+            return typeof(BasePayload);
+        }
+
+        public object HandleCommand(BasePayload payload)
+        {
+            string perfomrCommonInfo = "performGetTablesInfo {rId: " + payload.RequestId + "}";
+            try
+            {
+                DalrarelLogger.Info(perfomrCommonInfo + " start...");
+                OperationInfoI operationInfoI = new TableResponse(payload.RequestId, GetTables());
+                DalrarelLogger.Info(
+                    "... " + perfomrCommonInfo + " finish with answer: " + operationInfoI);
+                return operationInfoI;
+            }
+            catch (Exception e)
+            {
+                DalrarelLogger.Error("... " + perfomrCommonInfo + " finish with exception: ", e);
+                throw e;
+            }
+        }
+
+        public static List<TableInfo> GetTables()
+        {
+            // This is deferred LINQ, so every Contains call below enumerates the terminal's tables
+            // again.
+            IEnumerable<Guid> tablesFromConnectedTerminal = PluginContext.Operations.GetTables().Select(arg => arg.Id);
+            var hostTerminalGroup = PluginContext.Operations.GetHostTerminalsGroup();
+            List<TableInfo> tableInfoList = new List<TableInfo>();
+            // Sections are filtered by the host terminal group, the same rule used for hall plans,
+            // so each table's HallplanId matches a returned hall.
+            foreach (IRestaurantSection srcSectionI in PluginContext.Operations.GetRestaurantSections().Where(s =>
+                         hostTerminalGroup.Id.Equals(s.TerminalsGroup.Id)))
+            {
+                if (!CollectionUtils<ITable>.isEmpty(srcSectionI.Tables))
+                {
+                    foreach (ITable srcTableI in srcSectionI.Tables)
+                    {
+                        // Every table in a matching section is logged, including the ones left out
+                        // below.
+                        DalrarelLogger.Info($"table id:{srcTableI.Id}; #: {srcTableI.Number}; name: {srcTableI.Name}; " +
+                                        $"active: {srcTableI.IsActive}; capacity: {srcTableI.SeatingCapacity}; " +
+                                        $"hall: " + srcTableI?.RestaurantSection?.Name);
+
+                        // A table in a host section that is not among this terminal's tables is
+                        // only logged, never returned.
+                        if (tablesFromConnectedTerminal.Contains(srcTableI.Id))
+                        {
+                            tableInfoList.Add(new TableInfo
+                            {
+                                Id = srcTableI.Id.ToString(),
+                                Number = srcTableI.Number,
+                                HallplanId = srcSectionI.Id.ToString()
+                            });
+                        }
+                        else
+                        {
+                            DalrarelLogger.Info("getTablesInfo ===>>> Can't fund table with guid: " + srcTableI.Id.ToString());
+                        }
+                    }
+                }
+            }
+
+            return tableInfoList;
+        }
+    }
+}
