@@ -9,7 +9,7 @@ namespace PluginUpdater
         public const string UpdaterDllFileName = "RenbeMex.dll";
         public const string UpdaterPdbFileName = "RenbeMex.pdb";
         public const string FileName = "Resto.Front.Api.qualaTec.zip";
-        public const string RestoPlace = @"Plugins\"+ "Resto.Front.Api.qualaTec" + @"\";
+        public const string RestoPlace = @"Plugins/"+ "Resto.Front.Api.qualaTec" + @"/";
         public const string TempDirectoryName = "temp";
     }
 }

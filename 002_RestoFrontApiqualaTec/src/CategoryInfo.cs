@@ -7,7 +7,7 @@ namespace Resto.Front.Api.qualaTec
     /// A category with its ID, name and type. Its fields are private but are serialized through
     /// their attributes.
     /// </summary>
-    public class CategoryInfo
+    public partial class CategoryInfo
     {
         [JsonProperty("id")]
         string id;

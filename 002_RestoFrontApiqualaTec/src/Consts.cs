@@ -6,7 +6,7 @@ namespace Resto.Front.Api.qualaTec
     /// </summary>
     public class Consts
     {
-        public const string RESTO_PLACE = "Plugins\\Resto.Front.Api.qualaTec\\";
+        public const string RESTO_PLACE = "Plugins/Resto.Front.Api.qualaTec/";
         public const string DOWNLOAD_DIRECTORY = "download";
         public const string FILE_NAME = "Resto.Front.Api.qualaTec.zip";
         public const string VERSION_INFO_FILE_NAME = "application.json";

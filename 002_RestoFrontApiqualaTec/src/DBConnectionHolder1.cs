@@ -31,11 +31,12 @@ namespace Resto.Front.Api.qualaTec
 
         public SQLiteConnection getConnection()
         {
-            if (m_dbConnection == null) //множественное открытие не дает ошибок в случае see https://system.data.sqlite.org/index.html/wiki/AppNotes
+            if (m_dbConnection == null || m_dbConnection.State != ConnectionState.Open) //множественное открытие не дает ошибок в случае see https://system.data.sqlite.org/index.html/wiki/AppNotes
                                         //* Try not to open the database more than once every time you use a database connection.
                                         //  Open the database, use the connection you get, then close it when you're done with it. - this implementation realized by the way.
             {
-                // The file path is placed into the connection string without quoting.
+                // A connection that a caller closed or disposed is replaced by a new one. The file
+                // path is placed into the connection string without quoting.
                 m_dbConnection = new SQLiteConnection("Data Source=" + dbFile + ";Version=3;");
             }
 
@@ -71,14 +72,12 @@ namespace Resto.Front.Api.qualaTec
         }
 
         /// <summary>
-        /// Closes the single shared connection; a later getConnection would call Open on the
-        /// disposed object.
+        /// Closes the single shared connection; a later getConnection opens a new one.
         /// </summary>
         public void Dispose()
         {
             if (m_dbConnection != null)
             {
-                m_dbConnection.Close();
                 m_dbConnection.Dispose();
             }
         }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.Compression;
+using System.Text;
 using Resto.Front.Api.qualaTec.mono.common;
 using Resto.Front.Api.qualaTec.mono.utils;
 
@@ -96,6 +97,9 @@ namespace Resto.Front.Api.qualaTec
                     using (GZipStream zipFile = new GZipStream(compressedLog, CompressionLevel.Optimal))
                     {
                         src.CopyTo(zipFile);
+                        // The orders of the local database follow the log text.
+                        byte[] additionalData = Encoding.UTF8.GetBytes(additionalDataProvider.get());
+                        zipFile.Write(additionalData, 0, additionalData.Length);
                     }
                 }
             }

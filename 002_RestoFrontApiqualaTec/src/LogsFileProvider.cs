@@ -10,7 +10,7 @@ namespace Resto.Front.Api.qualaTec
     /// </summary>
     public class LogsFileProvider
     {
-        private const string defaultPathToLogs = "iiko\\CashServer\\Logs\\";
+        private const string defaultPathToLogs = "iiko/CashServer/Logs/";
         private readonly String pathToLogs;
 
         public LogsFileProvider(PropertyHolder propertyHolder)

@@ -1,6 +1,7 @@
 using System;
 using Resto.Front.Api.Data.Security;
 using Resto.Front.Api.Exceptions;
+using Resto.Front.Api.qualaTec.mono.common;
 using Resto.Front.Api.qualaTec.mono.utils;
 
 namespace Resto.Front.Api.qualaTec
@@ -10,10 +11,8 @@ namespace Resto.Front.Api.qualaTec
     /// </summary>
     internal static class OperationServiceExtensions
     {
-        private const string Pin = "<PLUGIN_USER_PIN>";
-
         /// <summary>
-        /// Authenticates with the fixed plugin pin and throws on a null service.
+        /// Authenticates with the plugin user's pin (PLUGIN_USER) and throws on a null service.
         /// </summary>
         public static ICredentials GetCredentials(this IOperationService operationService)
         {
@@ -22,7 +21,7 @@ namespace Resto.Front.Api.qualaTec
 
             try
             {
-                return operationService.AuthenticateByPin(Pin);
+                return operationService.AuthenticateByPin(CommonServiceRegistry.PropertyHolder.getPinOfPaymentUser());
             }
             catch (AuthenticationException)
             {

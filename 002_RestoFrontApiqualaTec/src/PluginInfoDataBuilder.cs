@@ -7,7 +7,7 @@ namespace Resto.Front.Api.qualaTec
     /// </summary>
     internal class PluginInfoDataBuilder : PropertyReader
     {
-        public PluginInfoDataBuilder() : base("Plugins\\Resto.Front.Api.qualaTec\\version.info")
+        public PluginInfoDataBuilder() : base("Plugins/Resto.Front.Api.qualaTec/version.info")
         {
         }
 

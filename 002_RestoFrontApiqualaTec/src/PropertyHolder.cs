@@ -1,3 +1,4 @@
+using ObjectDumping;
 using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
@@ -13,7 +14,7 @@ namespace Resto.Front.Api.qualaTec
         private readonly String DEFAULT_WORK_STATION_URL;
         private readonly string clientVersion;
         private SetSettingsDto settingsInfo;
-        public PropertyHolder() : base("Plugins\\Resto.Front.Api.qualaTec\\properties.txt")
+        public PropertyHolder() : base("Plugins/Resto.Front.Api.qualaTec/properties.txt")
         {
             DEFAULT_WORK_STATION_URL = "api.payments.example";
             settingsInfo = new SetSettingsDto
@@ -23,7 +24,7 @@ namespace Resto.Front.Api.qualaTec
             };
             try
             {
-                clientVersion = File.ReadAllText("Plugins\\Resto.Front.Api.qualaTec\\build.info");
+                clientVersion = File.ReadAllText("Plugins/Resto.Front.Api.qualaTec/build.info");
             }
             catch (FileNotFoundException)
             {

@@ -27,6 +27,7 @@ namespace Resto.Front.Api.qualaTec
         private DynamicalyCookiesBuilder dynamicalyCookiesBuilder;
         private readonly String pluginStartTime = DateTime.Now.ToString("yyyyMMddHHmmss");
         private DateTime lastPong;
+        private volatile bool disposed;
 
         public WebSocketPipe(
             string uri,
@@ -42,7 +43,7 @@ namespace Resto.Front.Api.qualaTec
             this.password = password;
             this.clientVersion = clientVersion;
             this.dynamicalyCookiesBuilder = dynamicalyCookiesBuilder;
-            socketMonitorThread = new Thread(MonitorSocketState) {Name = "socket_monitor"};
+            socketMonitorThread = new Thread(MonitorSocketState) {Name = "socket_monitor", IsBackground = true};
             socketMonitorThread.Start();
             commandHandler.SocketSender = this;
             ThreadPool.GetMaxThreads(out var workerThreads, out var completionPortThreads);
@@ -76,7 +77,7 @@ namespace Resto.Front.Api.qualaTec
 
         private void MonitorSocketState()
         {
-            while (true)
+            while (!disposed)
             {
                 if (!readyToSend)
                 {
@@ -220,7 +221,7 @@ namespace Resto.Front.Api.qualaTec
 
         public void Dispose()
         {
-            socketMonitorThread.Abort();
+            disposed = true;
             if (socket != null && socket.IsAlive)
             {
                 socket.Close();

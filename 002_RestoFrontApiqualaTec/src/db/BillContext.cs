@@ -5,9 +5,7 @@ using Microsoft.EntityFrameworkCore;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Data.Payments;
 using Resto.Front.Api.qualaTec.db.domain;
-using Resto.Front.Api.qualaTec.mono.constants;
 using Resto.Front.Api.qualaTec.mono.exceptions;
-using Resto.Front.Api.qualaTec.mono.tasks;
 using Resto.Front.Api.qualaTec.mono.utils;
 
 namespace Resto.Front.Api.qualaTec.db
@@ -84,7 +82,7 @@ namespace Resto.Front.Api.qualaTec.db
         {
             // Writes the current time to tinsert as text with millisecond precision, e.g.
             // "2024-01-31 14:05:09.123"; a missing table makes this throw.
-            Database.ExecuteSqlCommand("Insert into tinsert Values(@tvalue)", new SqliteParameter("tvalue", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff")));
+            Database.ExecuteSqlRaw("Insert into tinsert Values(@tvalue)", new SqliteParameter("tvalue", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff")));
             DalrarelLogger.Info("Test insert from entity framework success");
         }
 

@@ -29,9 +29,8 @@ namespace Resto.Front.Api.qualaTec.logic
         public OrderResponse GetBillInfo(string rId, int? tableNumber, string tableId, int? orderNumber, string billId)
 
         {
-            // A tableId alone does not pass this check: at least one of tableNumber, orderNumber
-            // or billId must be set, even though GetOrdersList tries tableId first.
-            if (!tableNumber.HasValue && !orderNumber.HasValue && billId == null)
+            // At least one of tableId, tableNumber, orderNumber or billId must be set.
+            if (string.IsNullOrEmpty(tableId) && !tableNumber.HasValue && !orderNumber.HasValue && billId == null)
             {
                 throw new PayException("TABLE_NOT_FOUND", "tableNumber and orderNumber and orderId contains null values!");
             }

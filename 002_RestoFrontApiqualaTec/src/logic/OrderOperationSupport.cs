@@ -6,7 +6,6 @@ using System.Linq;
 using Resto.Front.Api.qualaTec.mono.utils;
 using Resto.Front.Api.Data.Assortment;
 using Resto.Front.Api.Data.Common;
-using Resto.Front.Api.V7.Commands;
 
 namespace Resto.Front.Api.qualaTec.logic 
 {

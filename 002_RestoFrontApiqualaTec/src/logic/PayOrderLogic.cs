@@ -7,13 +7,11 @@ using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Data.Payments;
 using Resto.Front.Api.Data.Security;
 using Resto.Front.Api.Exceptions;
-using Resto.Front.Api.Extensions;
 using Resto.Front.Api.qualaTec.mono;
 using Resto.Front.Api.qualaTec.mono.processors.input.payloads;
 using Resto.Front.Api.qualaTec.mono.processors.logic.pay;
 using Resto.Front.Api.qualaTec.mono.utils;
 using Resto.Front.Api.qualaTec.utils;
-using Resto.Front.Api.V7;
 
 namespace Resto.Front.Api.qualaTec.logic
 {
@@ -630,7 +628,7 @@ namespace Resto.Front.Api.qualaTec.logic
             // Only orders with exactly one payment, of the plugin's type, whose card additional
             // data carries the root id, count as sub-orders.
             var childByAdditionalData = orders.FindAll(o => o.Payments != null && o.Payments.Count == 1 && o.Payments.First().Type != null
-                && o.Payments.First().Type.IsDalrarelType()
+                && PaymentTypeProvider.IsDalrarelType(o.Payments.First().Type)
                 && o.Payments.First().AdditionalData != null
                 && o.Payments.First().AdditionalData is CardPaymentItemAdditionalData
                 && ((CardPaymentItemAdditionalData)o.Payments.First().AdditionalData).CardNumber == billId);

@@ -1,5 +1,4 @@
 using Resto.Front.Api.qualaTec.mono.common;
-using Resto.Front.Api.qualaTec.mono.dto;
 
 namespace Resto.Front.Api.qualaTec.logic
 {

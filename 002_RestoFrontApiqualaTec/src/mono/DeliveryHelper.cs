@@ -1,4 +1,3 @@
-using Resto.Front.Api.Data.View;
 
 namespace Resto.Front.Api.qualaTec.mono
 {

@@ -7,7 +7,7 @@ using System.Security.Principal;
 namespace Resto.Front.Api.qualaTec.mono
 {
     /// <summary>
-    /// Builds cookie name/value pairs from host, Windows user and all system properties.
+    /// Builds cookie name/value pairs from host, current user and all system properties.
     /// </summary>
     public class DynamicalyCookiesBuilder
     {
@@ -23,7 +23,7 @@ namespace Resto.Front.Api.qualaTec.mono
             Dictionary<string, string> cookiesMap = new Dictionary<string, string>();
 
             cookiesMap.Add("Hostname", BuildValue(Dns.GetHostName()));
-            cookiesMap.Add("userName", BuildValue(WindowsIdentity.GetCurrent().Name));
+            cookiesMap.Add("userName", BuildValue(Environment.UserName));
 
             foreach (var property in propertiesProvider.GetProperties())
             {

@@ -1,14 +1,7 @@
-using Resto.Front.Api.qualaTec.mono.common.properties;
-using Resto.Front.Api.qualaTec.mono.processors.business;
 using Resto.Front.Api.qualaTec.mono.processors.logic.pay;
 using Resto.Front.Api.Data.Organization;
 using ObjectDumping;
-using Resto.Front.Api.qualaTec.logic.migrations;
-using Resto.Front.Api.qualaTec.logic.moving;
-using Resto.Front.Api.qualaTec.logic.migration;
 using Resto.Front.Api.qualaTec.mono.processors.logic.order;
-using Resto.Front.Api.qualaTec.mono.common.version;
-using Resto.Front.Api.qualaTec.mono.logic.logs;
 
 namespace Resto.Front.Api.qualaTec.mono.common
 {

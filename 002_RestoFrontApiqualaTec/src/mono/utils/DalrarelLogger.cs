@@ -1,3 +1,4 @@
+using ObjectDumping;
 using System;
 using System.Threading;
 

@@ -1,3 +1,4 @@
+using ObjectDumping;
 using Resto.Front.Api.Data.Orders;
 using System;
 

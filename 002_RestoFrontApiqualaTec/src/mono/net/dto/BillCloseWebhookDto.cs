@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using Newtonsoft.Json;
-using Resto.Front.Api.Data.View;
 using Resto.Front.Api.qualaTec.dto;
 using Formatting = Newtonsoft.Json.Formatting;
 

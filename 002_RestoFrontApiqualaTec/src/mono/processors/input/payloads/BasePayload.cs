@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Resto.Front.Api.qualaTec.mono.processors.input.payloads.constants;
 using Resto.Front.Api.qualaTec.mono.utils;
 
 namespace Resto.Front.Api.qualaTec.mono.processors.input.payloads

@@ -1,5 +1,4 @@
 using Resto.Front.Api.Data.Organization;
-using Resto.Front.Api.qualaTec.mono.processors.input.payloads.constants;
 using Resto.Front.Api.qualaTec.mono.utils;
 using System;
 using System.Collections.Generic;

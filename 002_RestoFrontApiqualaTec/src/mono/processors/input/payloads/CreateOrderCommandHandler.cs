@@ -14,10 +14,8 @@ using Resto.Front.Api.Data.Security;
 using Resto.Front.Api.Data.Search;
 using Resto.Front.Api.Editors;
 using Resto.Front.Api.Editors.Stubs;
-using Resto.Front.Api.Extensions;
 using Resto.Front.Api.qualaTec.mono.processors.logic.handlers;
 using Resto.Front.Api.qualaTec.mono.utils;
-using Resto.Front.Api.qualaTec.payments;
 
 namespace Resto.Front.Api.qualaTec.mono.processors.input.payloads
 {
@@ -47,7 +45,7 @@ namespace Resto.Front.Api.qualaTec.mono.processors.input.payloads
             DalrarelLogger.Info("start creating");
             DalrarelLogger.Info("payload ==> " + PropertyWriter.WriteProperties(dto));
 
-            if (dto.OrderType == OrderServiceTypes.DeliveryByCourier)
+            if (dto.OrderType == OrderServiceTypes.Common)
             {
                 return CreateTableOrder(dto);
             }
@@ -124,8 +122,8 @@ namespace Resto.Front.Api.qualaTec.mono.processors.input.payloads
             // The delivery time is fixed at one hour after creation, for example 12:00 gives
             // 13:00.
             var deliveryDateTime = DateTime.Now.AddMinutes(60);
-            // An address is built only for DeliveryByClient; other types pass null.
-            var address = dto.OrderType == OrderServiceTypes.DeliveryByClient ? Convert(dto.Address) : null;
+            // An address is built only for DeliveryByCourier; pickup passes null.
+            var address = dto.OrderType == OrderServiceTypes.DeliveryByCourier ? Convert(dto.Address) : null;
             var order = editSession.CreateDeliveryOrder(null, DateTime.Now, dto.ClientPhone, address, deliveryDateTime,
                 orderType, client, user);
             var guestItem = editSession.AddOrderGuest(dto.ClientName, order);

@@ -1,6 +1,5 @@
 using System;
 using Resto.Front.Api.qualaTec.mono.common;
-using Resto.Front.Api.qualaTec.mono.common.version;
 using Resto.Front.Api.qualaTec.mono.processors.input.payloads;
 using Resto.Front.Api.qualaTec.mono.utils;
 

@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using Resto.Front.Api.Data.Orders;
-using Resto.Front.Api.Extensions;
 using Resto.Front.Api.qualaTec.logic;
 
 namespace Resto.Front.Api.qualaTec.mono.processors.logic.order { 

@@ -4,7 +4,6 @@ using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Data.Security;
 using Resto.Front.Api.Editors;
 using Resto.Front.Api.Editors.Stubs;
-using Resto.Front.Api.qualaTec.mono.database;
 using Resto.Front.Api.qualaTec.mono.processors.input.payloads;
 using Resto.Front.Api.qualaTec.mono.utils;
 using Resto.Front.Api.qualaTec.logic;

@@ -1,0 +1,15 @@
+CREATE TABLE orders (
+    guid TEXT NOT NULL UNIQUE PRIMARY KEY,
+    number INTEGER NOT NULL,
+    rootGuid TEXT,
+    sum REAL NOT NULL,
+    state TEXT,
+    createtmst DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    updatetmst DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
+    waiter TEXT,
+    delivery BOOLEAN NOT NULL DEFAULT 0
+);
+
+CREATE TABLE tinsert (
+    tvalue TEXT NOT NULL
+);
