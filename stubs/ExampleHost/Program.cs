@@ -2,6 +2,7 @@
 // and reads commands from standard input.
 using System;
 using System.Globalization;
+using System.Linq;
 using Resto.Front.Api.StandIn;
 
 namespace ExampleHost
@@ -54,6 +55,14 @@ namespace ExampleHost
                 case "stop":
                     host.SetRemainingAmount(Guid.Parse(words[1]), decimal.Parse(words[2], CultureInfo.InvariantCulture));
                     break;
+                case "order":
+                    // A waiter opens an order: order <pin> <tableNumber> <productId> <amount>
+                    var credentials = host.AuthenticateByPin(words[1]);
+                    var session = host.CreateEditSession();
+                    var stub = session.CreateOrder(host.GetTables().Where(t => t.Number == int.Parse(words[2])).ToList(), host.GetUser(credentials));
+                    session.AddOrderProductItem(decimal.Parse(words[4], CultureInfo.InvariantCulture), host.GetProductById(Guid.Parse(words[3])), stub, session.AddOrderGuest("Guest", stub));
+                    Console.WriteLine("order " + host.SubmitChanges(credentials, session).Get(stub).Number + " opened");
+                    break;
                 case "delete":
                     host.DeleteOrder(int.Parse(words[1]));
                     break;
@@ -64,7 +73,7 @@ namespace ExampleHost
                     }
                     break;
                 default:
-                    Console.WriteLine("Commands: menu, precheck <number>, cheque <number>, stop <productId> <amount>, delete <number>, orders, quit");
+                    Console.WriteLine("Commands: menu, order <pin> <tableNumber> <productId> <amount>, precheck <number>, cheque <number>, stop <productId> <amount>, delete <number>, orders, quit");
                     break;
             }
         }

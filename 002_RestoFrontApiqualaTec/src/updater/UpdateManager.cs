@@ -10,7 +10,7 @@ using Resto.Front.Api.qualaTec.mono.utils;
 namespace Resto.Front.Api.qualaTec.updater
 {
     /// <summary>
-    /// Asks plugin-info for the latest version once each AUTO_UPDATE_INTERVAL on a background timer.
+    /// Asks plugin-info for the latest version once each AUTO_UPDATE_INTERVAL on a background thread.
     /// When another version is offered, its zip, md5_sum and application.json are left in download/
     /// for PluginUpdater to install at the next start. The files lie beside plugin-info at
     /// "plugin-info/&lt;pluginVersion&gt;/Resto.Front.Api.qualaTec.zip" and ".../md5_sum".
@@ -20,7 +20,8 @@ namespace Resto.Front.Api.qualaTec.updater
         private readonly HttpWebClient httpWebClient;
         private readonly PropertyHolder propertyHolder;
         private VersionInfo versionInfo;
-        private Timer timer;
+        private Thread checkThread;
+        private volatile bool disposed;
         private long interval;
 
         public UpdateManager(HttpWebClient httpWebClient, PropertyHolder propertyHolder)
@@ -30,8 +31,8 @@ namespace Resto.Front.Api.qualaTec.updater
         }
 
         /// <summary>
-        /// Setting it starts the checks; the first one runs one interval later. The timer is re-armed
-        /// after each check, so a slow download never overlaps the next one.
+        /// Setting it starts the checks on a background thread; the first one runs one interval
+        /// later, and a slow download never overlaps the next one.
         /// </summary>
         public VersionInfo VersionInfo
         {
@@ -39,11 +40,23 @@ namespace Resto.Front.Api.qualaTec.updater
             set
             {
                 versionInfo = value;
-                if (timer == null && propertyHolder.GetAutoUpdateEnabled())
+                if (checkThread == null && propertyHolder.GetAutoUpdateEnabled())
                 {
                     interval = propertyHolder.GetAutoUpdateInterval();
-                    timer = new Timer(state => CheckForUpdate());
-                    timer.Change(interval, Timeout.Infinite);
+                    checkThread = new Thread(CheckForUpdates) { Name = "plugin_updater", IsBackground = true };
+                    checkThread.Start();
+                }
+            }
+        }
+
+        private void CheckForUpdates()
+        {
+            while (!disposed)
+            {
+                Thread.Sleep(TimeSpan.FromMilliseconds(interval));
+                if (!disposed)
+                {
+                    CheckForUpdate();
                 }
             }
         }
@@ -68,23 +81,11 @@ namespace Resto.Front.Api.qualaTec.updater
             {
                 DalrarelLogger.Error("Plugin update check failed, next try in " + interval + " ms", e);
             }
-            finally
-            {
-                timer.Change(interval, Timeout.Infinite);
-            }
         }
 
         private void Download(string filesUrl, PluginVersionInfo latest)
         {
             string downloadDirectory = Path.Combine(Consts.RESTO_PLACE, Consts.DOWNLOAD_DIRECTORY);
-            string versionInfoFile = Path.Combine(downloadDirectory, Consts.VERSION_INFO_FILE_NAME);
-            // application.json is written last, so its presence means this version is already here.
-            string versionJson = JsonConvert.SerializeObject(latest,
-                new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() });
-            if (File.Exists(versionInfoFile) && File.ReadAllText(versionInfoFile) == versionJson)
-            {
-                return;
-            }
 
             DalrarelLogger.Info("Downloading plugin version " + latest.PluginVersion + " from " + filesUrl);
             byte[] zip;
@@ -107,18 +108,20 @@ namespace Resto.Front.Api.qualaTec.updater
             Directory.CreateDirectory(downloadDirectory);
             File.WriteAllBytes(Path.Combine(downloadDirectory, Consts.FILE_NAME), zip);
             File.WriteAllText(Path.Combine(downloadDirectory, Consts.MD5_FILE_NAME), md5File);
-            File.WriteAllText(versionInfoFile, versionJson);
+            // camelCase, as in the plugin's own application.json that the updater reads.
+            File.WriteAllText(Path.Combine(downloadDirectory, Consts.VERSION_INFO_FILE_NAME), JsonConvert.SerializeObject(latest,
+                new JsonSerializerSettings { ContractResolver = new CamelCasePropertyNamesContractResolver() }));
             DeleteDirectory(Path.Combine(Consts.RESTO_PLACE, Consts.OLD_UPDATE_PATH));
             DeleteDirectory(Path.Combine(Consts.RESTO_PLACE, Consts.OLD_TEMP_PATH));
             DalrarelLogger.Info("Plugin version " + latest.PluginVersion + " is ready in " + downloadDirectory);
         }
 
         /// <summary>
-        /// Stops the checks; a check already running finishes, and re-arming a disposed timer is a no-op.
+        /// Stops the checks; a check already running finishes.
         /// </summary>
         public void Dispose()
         {
-            timer?.Dispose();
+            disposed = true;
         }
 
         private static void DeleteDirectory(string path)
