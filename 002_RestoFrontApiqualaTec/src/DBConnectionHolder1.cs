@@ -10,8 +10,8 @@ namespace Resto.Front.Api.qualaTec
 
 
     /// <summary>
-    /// Keeps one connection for the life of the holder and reopens it when it is closed or broken.
-    /// Callers that dispose or close it get it reopened on the next call.
+    /// Opens a new connection on every call and keeps the last one, which Dispose releases; callers
+    /// dispose the ones they get.
     /// </summary>
     public class DBConnectionHolder1 : DbConnectionHolderI, IDisposable
     {
@@ -31,14 +31,13 @@ namespace Resto.Front.Api.qualaTec
 
         public SQLiteConnection getConnection()
         {
-            if (m_dbConnection == null || m_dbConnection.State != ConnectionState.Open) //множественное открытие не дает ошибок в случае see https://system.data.sqlite.org/index.html/wiki/AppNotes
-                                        //* Try not to open the database more than once every time you use a database connection.
-                                        //  Open the database, use the connection you get, then close it when you're done with it. - this implementation realized by the way.
-            {
-                // A connection that a caller closed or disposed is replaced by a new one. The file
-                // path is placed into the connection string without quoting.
-                m_dbConnection = new SQLiteConnection("Data Source=" + dbFile + ";Version=3;");
-            }
+            //множественное открытие не дает ошибок в случае see https://system.data.sqlite.org/index.html/wiki/AppNotes
+            //* Try not to open the database more than once every time you use a database connection.
+            //  Open the database, use the connection you get, then close it when you're done with it. - this implementation realized by the way.
+            // Every call gets a connection of its own, because callers dispose what they get, also
+            // while an outer call still uses its connection. The file path is placed into the
+            // connection string without quoting.
+            m_dbConnection = new SQLiteConnection("Data Source=" + dbFile + ";Version=3;");
 
             switch (m_dbConnection.State)
             {
@@ -72,7 +71,7 @@ namespace Resto.Front.Api.qualaTec
         }
 
         /// <summary>
-        /// Closes the single shared connection; a later getConnection opens a new one.
+        /// Releases the last connection handed out; disposing it again is harmless.
         /// </summary>
         public void Dispose()
         {

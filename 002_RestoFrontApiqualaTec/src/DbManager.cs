@@ -41,8 +41,7 @@ namespace Resto.Front.Api.qualaTec
                 using (SQLiteCommand cmd = new SQLiteCommand(m_dbConnection))
                 {
                     string orderGuid = null;
-                    // This lookup opens its own connection before the loop runs; with a
-                    // shared-connection holder it is the same connection the caller is using.
+                    // This lookup opens its own connection before the loop runs.
                     OrderData orderByRootGuid = getOrderById(rootOrdId); //есть ли уже рутовый заказ, сохраняем его как корневой, в противном случае этот же.
                     string root = rootOrdId;
 
