@@ -43,7 +43,9 @@ namespace Plugin.Tests
             Service.Start();
             Host = StandInHost.Start(Path.Combine(AppContext.BaseDirectory, "restaurant.json"), Path.Combine(WorkDir, "logs"));
             Plugin = new PluginUpdater.PluginUpdater();
-            WaitUntil(() => Service.IsConnected, 20000);
+            // Commands are sent only once the plugin's side of the socket is open too.
+            string log = Path.Combine(WorkDir, "logs", "plugin-Resto.Front.Api.qualaTec.log");
+            WaitUntil(() => File.ReadAllText(log).Contains("connect to socket is sucessfull!"), 20000);
         }
 
         /// <summary>

@@ -1,0 +1,113 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using PaymentService;
+using Resto.Front.Api.Data.Orders;
+using Resto.Front.Api.StandIn;
+using Xunit;
+
+namespace Plugin.Tests
+{
+    /// <summary>
+    /// Start-up and Dispose through PluginUpdater, each test in a folder, host and service of its own.
+    /// </summary>
+    [Collection("startup")]
+    public class StartTests
+    {
+        /// <summary>Lays out and starts the plugin, runs the checks, then disposes it (which must not throw).</summary>
+        private static void Run(bool emptyProperties, Action<string, StandInHost, PaymentServiceServer> whileRunning, Action<PaymentServiceServer> afterDispose = null)
+        {
+            string previousDir = Directory.GetCurrentDirectory();
+            int port = PluginFixture.FreePort();
+            var service = new PaymentServiceServer(port, PluginFixture.RestoId, PluginFixture.SecretKey, null);
+            PluginUpdater.PluginUpdater plugin = null;
+            try
+            {
+                string workDir = PluginFixture.LayOut(port, "OPEN_DB_ONLY=1");
+                if (emptyProperties)
+                {
+                    File.WriteAllText(Path.Combine(workDir, PluginFixture.PluginFolder, "properties.txt"), "");
+                }
+                service.Start();
+                var host = StandInHost.Start(Path.Combine(AppContext.BaseDirectory, "restaurant.json"), Path.Combine(workDir, "logs"));
+                plugin = new PluginUpdater.PluginUpdater();
+                whileRunning(workDir, host, service);
+                var running = plugin;
+                plugin = null;
+                running.Dispose();
+                afterDispose?.Invoke(service);
+            }
+            finally
+            {
+                plugin?.Dispose();
+                service.Dispose();
+                Directory.SetCurrentDirectory(previousDir);
+            }
+        }
+
+        [Fact]
+        public void StartUpConnectsAndSignsTheChangeEventAndDisposeClosesTheSocket()
+        {
+            Run(false, (workDir, host, service) =>
+            {
+                string log = Path.Combine(workDir, "logs", "plugin-Resto.Front.Api.qualaTec.log");
+                Assert.Contains("AppManager build and ready to work!", File.ReadAllText(log));
+                PluginFixture.WaitUntil(() => service.IsConnected, 20000);
+                Assert.True(service.WaitFor(r => r.Path == "/callback/changeEvent", 20000).SignatureOk);
+                // The plugin's end has finished opening too (Dispose during the connect leaves it open).
+                PluginFixture.WaitUntil(() => File.ReadAllText(log).Contains("connect to socket is sucessfull!"));
+            }, service => PluginFixture.WaitUntil(() => !service.IsConnected));
+        }
+
+        [Fact]
+        public void EmptyPropertiesShowTheConfigErrorWithoutACrash()
+        {
+            Run(true, (workDir, host, service) =>
+                Assert.Contains(host.Messages, m => m.Kind == "error" && m.Message.StartsWith("Не найден конфигурационный файл")));
+        }
+    }
+
+    /// <summary>
+    /// The host's printing notifications and plugins menu, through the running plugin.
+    /// </summary>
+    [Collection("plugin")]
+    public class HostNotificationTests
+    {
+        private readonly PluginFixture fx;
+
+        public HostNotificationTests(PluginFixture fx)
+        {
+            this.fx = fx;
+        }
+
+        [Fact]
+        public void PrecheckGetsTheQrBlockAfterSetSettings()
+        {
+            IOrder order = ObserverTests.OpenOrder(fx, ObserverTests.Table3, "2222");
+            fx.Send("setSettings", new { settings = new { }, printPrecheckQr = true, precheckQrUrl = "https://x/{orderId}", messageBeforeQr = "Scan", messageAfterQr = "Thanks" });
+            string qr = "<qrcode>https://x/" + order.Id + "</qrcode>";
+            PluginFixture.WaitUntil(() => fx.Host.PrintBillCheque(order.Number)
+                .Any(c => c?.AfterFooter?.ToString(SaveOptions.DisableFormatting).Contains(qr) == true));
+        }
+
+        [Fact]
+        public void CashChequeCarriesTheFiscalLinesOfThePayment()
+        {
+            IOrder order = ObserverTests.OpenOrder(fx, ObserverTests.Table3, "2222");
+            ObserverTests.PayBill(fx, order, new[] { new { key = "Payer", value = "****1234" } });
+            Assert.Contains(fx.Host.PrintCashCheque(order.Number),
+                c => c?.AfterCheque?.ToString(SaveOptions.DisableFormatting).Contains("<f0>Payer: ****1234</f0>") == true);
+        }
+
+        [Fact]
+        public void PluginsMenuButtonShowsTheDiagnostics()
+        {
+            fx.Host.PressPluginsMenuButton("Zalratec");
+            var popup = fx.Host.Popups.Last();
+            Assert.Equal("Zalratec", popup.Title);
+            Assert.Contains("ОСНОВНІ НАЛАШТУВАННЯ", popup.Text);
+            Assert.Matches("віртуального касира коректні:\\s*так", popup.Text);
+        }
+    }
+}
