@@ -122,7 +122,9 @@ namespace Resto.Front.Api.qualaTec
             catch (Exception ex)
             {
                 errorToLog("can't connect to " + uri, ex);
-                throw ex;
+                socket.Close();
+                socket = null;
+                return;
             }
 
             if (socket.IsAlive)

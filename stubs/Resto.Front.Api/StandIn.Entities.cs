@@ -29,6 +29,8 @@ namespace Resto.Front.Api.StandIn
 
     public class RestaurantData
     {
+        /// <summary>The host program's version, written to cash-server.log when the host starts.</summary>
+        public string HostVersion { get; set; }
         public Restaurant Restaurant { get; set; }
         public NamedEntity Terminal { get; set; }
         public TerminalSettings TerminalSettings { get; set; }

@@ -230,7 +230,8 @@ namespace Resto.Front.Api.StandIn
                     var part = new Order
                     {
                         Number = ++lastNumber, Status = source.Status, OpenTime = DateTime.Now, Tables = source.Tables,
-                        Waiter = source.Waiter, OrderType = source.OrderType, Guests = source.Guests, Items = group.ToList()
+                        Waiter = source.Waiter, OrderType = source.OrderType, Guests = source.Guests, Items = group.ToList(),
+                        OriginName = source.OriginName, Comment = source.Comment
                     };
                     source.Items = source.Items.Except(group).ToList();
                     orders.Add(part);

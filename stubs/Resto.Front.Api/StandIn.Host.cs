@@ -44,6 +44,7 @@ namespace Resto.Front.Api.StandIn
             var data = JsonConvert.DeserializeObject<RestaurantData>(File.ReadAllText(restaurantJsonPath));
             data.Link();
             var host = new StandInHost(data, logsFolder);
+            File.WriteAllText(Path.Combine(logsFolder, "cash-server.log"), DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " CashServer ver. " + data.HostVersion + " started" + Environment.NewLine);
             PluginContext.Operations = host;
             PluginContext.Log = host.Log;
             PluginContext.Notifications = host.Notifications;

@@ -112,8 +112,8 @@ namespace Plugin.Tests
         [Fact]
         public void VersionInfoCarriesThePluginAndHostVersions()
         {
-            Assert.Equal("42|2026.12.14 12:00:00|Main terminal",
-                Values(fx.Ask("versionInfo"), "['plugin.version']", "['plugin.compilation.timestamp']", "systemInfo.HostTerminalName"));
+            Assert.Equal("42|2026.12.14 12:00:00|8.9.4021.0|Main terminal",
+                Values(fx.Ask("versionInfo"), "['plugin.version']", "['plugin.compilation.timestamp']", "['restaurant.version']", "systemInfo.HostTerminalName"));
         }
 
         [Theory]
@@ -190,11 +190,15 @@ namespace Plugin.Tests
         public void CreateOrderOnTableCreatesPrintsAndPaysTheOrder()
         {
             string externalId = "ext-" + Guid.NewGuid();
-            var items = new[] { new { id = Borscht, quantity = 2, modifiers = new[] { new { id = SourCream, groupId = Sauces, quantity = 1 } } } };
+            var items = new object[] { new { id = Borscht, quantity = 2, modifiers = new[] { new { id = SourCream, groupId = Sauces, quantity = 1 } } }, new { id = Varenyky, quantity = 1 } };
             JToken result = fx.Ask("createOrderOnTable", new { originName = "QR-menu", externalId, tableId = Table3, waiterId = "a0000000-0000-0000-0000-000000000002", items })["result"];
-            IOrder order = fx.Host.GetOrders().Single(o => o.Comment == externalId);
-            Assert.Equal("True|PAYED|" + order.Id + "|260|3|Olena Waiter",
-                Values(result, "success", "stage", "rootOrder.orderId", "rootOrder.resultSum", "rootOrder.tableNumber", "rootOrder.waiter"));
+            // Varenyky sits on a second cash register: payment splits the order in two parts.
+            IOrder[] parts = fx.Host.GetOrders().Where(o => o.Comment == externalId).ToArray();
+            IOrder order = parts[0];
+            Assert.Equal("True|PAYED|" + order.Id + "|260|3|Olena Waiter|" + order.Id + "|260|" + parts[1].Id + "|95.5",
+                Values(result, "success", "stage", "rootOrder.orderId", "rootOrder.resultSum", "rootOrder.tableNumber", "rootOrder.waiter",
+                    "ordersSummary[0].orderId", "ordersSummary[0].resultSum", "ordersSummary[1].orderId", "ordersSummary[1].resultSum"));
+            Assert.Equal("Borscht|Sour cream|Borscht|Sour cream|Varenyky", string.Join("|", result.SelectTokens("guests[*].dishes[*].name")));
             Assert.Equal((OrderStatus.Closed, "QR-menu", 2), (order.Status, order.OriginName, order.Items.Count(i => i.PrintTime != null)));
         }
 

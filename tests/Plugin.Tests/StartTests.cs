@@ -1,6 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using PaymentService;
 using Resto.Front.Api.Data.Orders;
@@ -16,15 +21,16 @@ namespace Plugin.Tests
     public class StartTests
     {
         /// <summary>Lays out and starts the plugin, runs the checks, then disposes it (which must not throw).</summary>
-        private static void Run(bool emptyProperties, Action<string, StandInHost, PaymentServiceServer> whileRunning, Action<PaymentServiceServer> afterDispose = null)
+        private static void Run(bool emptyProperties, Action<string, StandInHost, PaymentServiceServer> whileRunning, Action<PaymentServiceServer> afterDispose = null, string frameOnOpen = null)
         {
             string previousDir = Directory.GetCurrentDirectory();
             int port = PluginFixture.FreePort();
             var service = new PaymentServiceServer(port, PluginFixture.RestoId, PluginFixture.SecretKey, null);
+            var relay = frameOnOpen == null ? null : new FrameOnOpenRelay(port, frameOnOpen);
             PluginUpdater.PluginUpdater plugin = null;
             try
             {
-                string workDir = PluginFixture.LayOut(port, "OPEN_DB_ONLY=1");
+                string workDir = PluginFixture.LayOut(relay?.Port ?? port, "OPEN_DB_ONLY=1");
                 if (emptyProperties)
                 {
                     File.WriteAllText(Path.Combine(workDir, PluginFixture.PluginFolder, "properties.txt"), "");
@@ -41,6 +47,7 @@ namespace Plugin.Tests
             finally
             {
                 plugin?.Dispose();
+                relay?.Dispose();
                 service.Dispose();
                 Directory.SetCurrentDirectory(previousDir);
             }
@@ -58,6 +65,80 @@ namespace Plugin.Tests
                 // The plugin's end has finished opening too (Dispose during the connect leaves it open).
                 PluginFixture.WaitUntil(() => File.ReadAllText(log).Contains("connect to socket is sucessfull!"));
             }, service => PluginFixture.WaitUntil(() => !service.IsConnected));
+        }
+
+        /// <summary>
+        /// A TCP relay to the service stand-in that writes one text frame right behind the first
+        /// WebSocket handshake answer, in the same write, so that it arrives while the plugin's socket opens.
+        /// </summary>
+        private sealed class FrameOnOpenRelay : IDisposable
+        {
+            private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            private readonly int servicePort;
+            private byte[] frame;
+
+            public FrameOnOpenRelay(int servicePort, string text)
+            {
+                this.servicePort = servicePort;
+                byte[] payload = Encoding.UTF8.GetBytes(text);
+                frame = new byte[] { 0x81, (byte)payload.Length }.Concat(payload).ToArray();
+                listener.Start();
+                Task.Run(() =>
+                {
+                    while (true)
+                    {
+                        TcpClient plugin = listener.AcceptTcpClient();
+                        TcpClient service = new TcpClient("127.0.0.1", servicePort);
+                        Pump(plugin, service, false);
+                        Pump(service, plugin, true);
+                    }
+                });
+            }
+
+            public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
+
+            private void Pump(TcpClient from, TcpClient to, bool answers)
+            {
+                Task.Run(() =>
+                {
+                    var buffer = new byte[65536];
+                    try
+                    {
+                        int read;
+                        while ((read = from.GetStream().Read(buffer, 0, buffer.Length)) > 0)
+                        {
+                            // The service answers only its own Host; the frame goes behind the first handshake answer.
+                            string text = Encoding.Latin1.GetString(buffer, 0, read).Replace("Host: 127.0.0.1:" + Port, "Host: 127.0.0.1:" + servicePort);
+                            byte[] extra = answers && text.StartsWith("HTTP/1.1 101") ? Interlocked.Exchange(ref frame, null) : null;
+                            byte[] chunk = Encoding.Latin1.GetBytes(text).Concat(extra ?? new byte[0]).ToArray();
+                            to.GetStream().Write(chunk, 0, chunk.Length);
+                        }
+                    }
+                    finally
+                    {
+                        from.Close();
+                        to.Close();
+                    }
+                });
+            }
+
+            public void Dispose()
+            {
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void AMessageWhileTheSocketOpensLeavesTheHostRunningAndTheMonitorReconnects()
+        {
+            Run(false, (workDir, host, service) =>
+            {
+                string log = Path.Combine(workDir, "logs", "plugin-Resto.Front.Api.qualaTec.log");
+                PluginFixture.WaitUntil(() => File.ReadAllText(log).Contains("can't connect to"), 20000);
+                PluginFixture.WaitUntil(() => File.ReadAllText(log).Contains("connect to socket is sucessfull!"), 30000);
+                service.Send("{\"operation\":\"paymentTypes\",\"rID\":\"r1\"}");
+                Assert.NotNull(service.WaitFor(r => r.Path == "/callback/paymentTypes" && r.Json.Contains("\"r1\""), 20000));
+            }, frameOnOpen: "{\"operation\":\"paymentTypes\",\"rID\":\"on-open\"}");
         }
 
         [Fact]
