@@ -38,7 +38,7 @@ namespace Resto.Front.Api.qualaTec
             m_dbConnection.Open();
             // The busy wait lets a call wait for a lock held by another connection instead of
             // failing at once.
-            m_dbConnection.BusyTimeout = 30; //in seconds, timeout for connect to free database
+            m_dbConnection.BusyTimeout = 30000; //in milliseconds, timeout for connect to free database
             m_dbConnection.DefaultTimeout = 15; //default timeout run sql query
 
             // The connection details are dumped only once per holder.

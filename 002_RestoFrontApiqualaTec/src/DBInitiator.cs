@@ -191,15 +191,15 @@ namespace Resto.Front.Api.qualaTec
                             {
                                 while (rdr.Read())
                                 {
-                                    // Timestamps are read as text and parsed; a NULL createtmst
-                                    // makes Value throw.
+                                    // Timestamps are read as dates, in any form SQLite stores them
+                                    // (the column default has no milliseconds); a NULL createtmst throws.
                                     OrderData dat = new OrderData(rdr.GetString(0),
                                                                   rdr.GetInt32(1),
                                                                   rdr.IsDBNull(2) ? null : rdr.GetString(2),
                                                                   rdr.GetDecimal(3),
                                                                   rdr.IsDBNull(4) ? null : rdr.GetString(4),
-                                                                  DBHelper.toDateTime(rdr.GetString(5)).Value,
-                                                                  rdr.IsDBNull(6) ? (System.DateTime?)null : DBHelper.toDateTime(rdr.GetString(6)),
+                                                                  rdr.GetDateTime(5),
+                                                                  rdr.IsDBNull(6) ? (System.DateTime?)null : rdr.GetDateTime(6),
                                                                   rdr.IsDBNull(7) ? null : rdr.GetString(7),
                                                                   isDeliveryTableColumnExist ? (!rdr.IsDBNull(8) && rdr.GetBoolean(8)) : false);
 

@@ -23,7 +23,7 @@ namespace Resto.Front.Api.qualaTec
 
                 foreach (var line in allLines)
                 {
-                    if (string.IsNullOrEmpty(line))
+                    if (string.IsNullOrWhiteSpace(line))
                     {
                         continue;
                     }
@@ -33,9 +33,8 @@ namespace Resto.Front.Api.qualaTec
                         continue;
                     }
 
-                    // A value containing "=" splits into three or more parts and is silently
-                    // ignored.
-                    var lineSplit = line.Split('=');
+                    // Only the first "=" splits, so a value may contain "=" itself.
+                    var lineSplit = line.Split(new[] { '=' }, 2);
 
                     // A line without "=" aborts the whole read with an exception;
                     // FileNotFoundException is the only one caught.

@@ -120,11 +120,11 @@ namespace Resto.Front.Api.qualaTec
                     }
                 }
             }
-            catch (FileNotFoundException)
+            catch (Exception e) when (e is FileNotFoundException || e is DirectoryNotFoundException)
             {
                 Resto.Front.Api.qualaTec.mono.utils.DalrarelLogger.Warn("Not found properties" + logFileName + "!");
             }
-            catch (TargetInvocationException)
+            catch (UnauthorizedAccessException)
             {
                 Resto.Front.Api.qualaTec.mono.utils.DalrarelLogger.Warn("Can't get access to file: " + logFileName + "!");
             }
@@ -137,13 +137,13 @@ namespace Resto.Front.Api.qualaTec
         }
 
         /// <summary>
-        /// For "... CashServer ver. 7.5.1 started" this returns "7.5.1"; a version at line end with
-        /// no following space makes Substring throw.
+        /// For "... CashServer ver. 7.5.1 started" this returns "7.5.1"; a version at line end is
+        /// returned whole.
         /// </summary>
         private string getRestoVersion(string row)
         {
             var version = row.Substring(row.IndexOf(SEARCH_VERSION_TOKEN) + SEARCH_VERSION_TOKEN.Length);
-            return version.Substring(0, version.IndexOf(" "));
+            return version.IndexOf(" ") < 0 ? version : version.Substring(0, version.IndexOf(" "));
         }
 
         /// <summary>

@@ -60,7 +60,7 @@ namespace Resto.Front.Api.qualaTec
                     ", partnerId=" + partnerId + 
                     ", updateInfo=" + updateInfo +
                     ", systemInfo=" + systemInfo +
-                    "}}";
+                    "}";
         }
     }
 }

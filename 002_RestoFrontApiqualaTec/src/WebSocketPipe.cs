@@ -112,7 +112,8 @@ namespace Resto.Front.Api.qualaTec
             catch (Exception ex)
             {
                 errorToLog("can't init socket to " + uri, ex);
-                throw ex;
+                socket = null;
+                return;
             }
             toLog("try connect to socket");
             try

@@ -31,7 +31,8 @@ namespace Resto.Front.Api.StandIn
                     order.Number = ++lastNumber;
                     order.Status = OrderStatus.New;
                     order.OpenTime = DateTime.Now;
-                    if (order.Tables.Count == 0 && data.TerminalsGroup.DefaultTable != null)
+                    // A new table order without tables gets the default table; a delivery order has none.
+                    if (order.Tables.Count == 0 && !(order is DeliveryOrder) && data.TerminalsGroup.DefaultTable != null)
                     {
                         order.Tables = new[] { data.TerminalsGroup.DefaultTable };
                     }

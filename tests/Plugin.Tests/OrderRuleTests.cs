@@ -1,12 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
+using Resto.Front.Api.Data.Assortment;
 using Resto.Front.Api.Data.Common;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.Data.Security;
 using Resto.Front.Api.Editors;
 using Resto.Front.Api.Editors.Stubs;
 using Resto.Front.Api.Exceptions;
+using Resto.Front.Api.StandIn;
 using Xunit;
 
 namespace Plugin.Tests
@@ -123,6 +126,55 @@ namespace Plugin.Tests
             AssertFail(fx.Ask("getBill"), "TABLE_NOT_FOUND");
             AssertFail(fx.Ask("getBill", new { billId = Guid.NewGuid().ToString() }), "ORDER_NOT_FOUND");
             AssertFail(fx.Ask("getBill", new { orderNumber = 999999 }), "ORDER_NOT_FOUND");
+        }
+
+        private class Combo : IOrderCombo
+        {
+            public Guid Id { get; } = Guid.NewGuid();
+            public string Name => "Lunch";
+            public int Amount => 1;
+            public IReadOnlyDictionary<Guid, Guid> OrderRootItemsByGroups { get; set; }
+        }
+
+        /// <summary>A half-and-half dish with no halves chosen yet.</summary>
+        private class HalfAndHalf : IOrderCompoundItem
+        {
+            public Guid Id { get; } = Guid.NewGuid();
+            public decimal Amount => 1;
+            public IOrderGuest Guest { get; set; }
+            public bool Deleted => false;
+            public DateTime? PrintTime => null;
+            public IUser Waiter => null;
+            public ICompoundItemTemplate Template => new NamedEntity { Name = "Pizza" };
+            public IProductSize Size => null;
+            public IOrderCompoundItemComponent PrimaryComponent => null;
+            public IOrderCompoundItemComponent SecondaryComponent => null;
+            public IEnumerable<IFixedGroupModifier> AvailableCommonGroupModifiers => null;
+            public IReadOnlyList<IOrderModifierItem> CommonModifiers => new List<IOrderModifierItem>();
+        }
+
+        /// <summary>
+        /// A combo of Ann's Borscht, Bob's Varenyky and Ann's half-and-half: the combo row goes to Ann
+        /// and each member to its own guest, the half-and-half as a dish of its own.
+        /// </summary>
+        [Fact]
+        public void GetBillListsAComboWhoseMembersBelongToTwoGuests()
+        {
+            ICredentials credentials = fx.Host.AuthenticateByPin("1111");
+            IEditSession session = fx.Host.CreateEditSession();
+            INewOrderStub stub = session.CreateOrder(new[] { fx.Host.GetTableById(new Guid(Table2)) }, fx.Host.GetUser(credentials));
+            var ann = session.AddOrderGuest("Ann", stub);
+            session.AddOrderProductItem(1, fx.Host.GetProductById(new Guid(Borscht)), stub, ann);
+            session.AddOrderProductItem(1, fx.Host.GetProductById(new Guid(Varenyky)), stub, session.AddOrderGuest("Bob", stub));
+            var order = (Order)fx.Host.SubmitChanges(credentials, session).Get(stub);
+            var pizza = new HalfAndHalf { Guest = order.Items[0].Guest };
+            order.Items = order.Items.Append(pizza).ToList();
+            var combo = new Combo { OrderRootItemsByGroups = new[] { order.Items[0], order.Items[1], pizza }.ToDictionary(i => Guid.NewGuid(), i => ((IOrderCookingItem)i).Id) };
+            order.Combos = new[] { combo };
+
+            JToken guests = fx.Ask("getBill", new { billId = order.Id.ToString() })["orders"][0]["guests"];
+            Assert.Equal("Ann:Lunch,Borscht,Pizza|Bob:Varenyky", string.Join("|", guests.Select(g => g["name"] + ":" + string.Join(",", g["dishes"].Select(d => d["name"])))));
+            Assert.Equal(combo.Id.ToString(), (string)guests[1]["dishes"][0]["linkedTo"]);
         }
 
         [Fact]

@@ -75,6 +75,9 @@ namespace Plugin.Tests
             var deliveryOrder = Assert.IsType<DeliveryOrder>(fx.Host.GetOrderById((Guid)delivery["result"]["Id"]));
             Assert.Equal(fx.Host.SearchStreets(street, SearchType.Equals, StreetFields.Name, null).Single().Id, deliveryOrder.Address.StreetId);
             Assert.Equal("5", deliveryOrder.Address.House);
+            // A delivery order has no table; getBill finds it by its number all the same.
+            JObject bill = fx.Ask("getBill", new { orderNumber = deliveryOrder.Number });
+            Assert.Equal("SUCCESS|" + deliveryOrder.Id, (string)bill["state"] + "|" + (string)bill["orders"][0]["billId"]);
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
@@ -21,7 +22,7 @@ namespace Plugin.Tests
     public class StartTests
     {
         /// <summary>Lays out and starts the plugin, runs the checks, then disposes it (which must not throw).</summary>
-        private static void Run(bool emptyProperties, Action<string, StandInHost, PaymentServiceServer> whileRunning, Action<PaymentServiceServer> afterDispose = null, string frameOnOpen = null)
+        private static void Run(Func<string, string> properties, Action<string, StandInHost, PaymentServiceServer> whileRunning, Action<PaymentServiceServer> afterDispose = null, string frameOnOpen = null)
         {
             string previousDir = Directory.GetCurrentDirectory();
             int port = PluginFixture.FreePort();
@@ -31,10 +32,8 @@ namespace Plugin.Tests
             try
             {
                 string workDir = PluginFixture.LayOut(relay?.Port ?? port, "OPEN_DB_ONLY=1");
-                if (emptyProperties)
-                {
-                    File.WriteAllText(Path.Combine(workDir, PluginFixture.PluginFolder, "properties.txt"), "");
-                }
+                string propertiesFile = Path.Combine(workDir, PluginFixture.PluginFolder, "properties.txt");
+                File.WriteAllText(propertiesFile, properties(File.ReadAllText(propertiesFile)));
                 service.Start();
                 var host = StandInHost.Start(Path.Combine(AppContext.BaseDirectory, "restaurant.json"), Path.Combine(workDir, "logs"));
                 plugin = new PluginUpdater.PluginUpdater();
@@ -56,7 +55,7 @@ namespace Plugin.Tests
         [Fact]
         public void StartUpConnectsAndSignsTheChangeEventAndDisposeClosesTheSocket()
         {
-            Run(false, (workDir, host, service) =>
+            Run(text => text, (workDir, host, service) =>
             {
                 string log = Path.Combine(workDir, "logs", "plugin-Resto.Front.Api.qualaTec.log");
                 Assert.Contains("AppManager build and ready to work!", File.ReadAllText(log));
@@ -131,7 +130,7 @@ namespace Plugin.Tests
         [Fact]
         public void AMessageWhileTheSocketOpensLeavesTheHostRunningAndTheMonitorReconnects()
         {
-            Run(false, (workDir, host, service) =>
+            Run(text => text, (workDir, host, service) =>
             {
                 string log = Path.Combine(workDir, "logs", "plugin-Resto.Front.Api.qualaTec.log");
                 PluginFixture.WaitUntil(() => File.ReadAllText(log).Contains("can't connect to"), 20000);
@@ -144,8 +143,24 @@ namespace Plugin.Tests
         [Fact]
         public void EmptyPropertiesShowTheConfigErrorWithoutACrash()
         {
-            Run(true, (workDir, host, service) =>
+            Run(text => "", (workDir, host, service) =>
                 Assert.Contains(host.Messages, m => m.Kind == "error" && m.Message.StartsWith("Не найден конфигурационный файл")));
+        }
+
+        /// <summary>
+        /// A log folder that does not exist yet (so no cash-server.log) still lets the plugin start;
+        /// a socket address without its scheme is logged and retried, and the host keeps running.
+        /// </summary>
+        [Theory]
+        [InlineData("PATH_TO_LOGS", "missing-logs", "connect to socket is sucessfull!")]
+        [InlineData("SOCKET_URL", "127.0.0.1:1", "can't init socket to")]
+        public void AMissingLogFolderOrASocketUrlWithoutSchemeLeavesThePluginRunning(string key, string value, string logged)
+        {
+            Run(text => Regex.Replace(text, "^" + key + "=.*$", key + "=" + value, RegexOptions.Multiline), (workDir, host, service) =>
+            {
+                string log = Path.Combine(workDir, "logs", "plugin-Resto.Front.Api.qualaTec.log");
+                PluginFixture.WaitUntil(() => File.ReadAllText(log).Contains(logged), 20000);
+            });
         }
     }
 

@@ -112,9 +112,13 @@ namespace Plugin.Tests
 
         /// <summary>
         /// Version 5 is installed and download/ holds the zip of version 6 with its application.json.
+        /// When the dll can't be copied (a folder stands in its place), version 5 stays recorded and
+        /// download/ is kept for the next start.
         /// </summary>
-        [Fact]
-        public void PluginUpdaterInstallsTheDownloadedVersion()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void PluginUpdaterInstallsTheDownloadedVersion(bool dllBlocked)
         {
             string previousDir = Directory.GetCurrentDirectory();
             string pluginDir = NewPluginDir(out string workDir);
@@ -123,7 +127,14 @@ namespace Plugin.Tests
             Directory.CreateDirectory(Path.Combine(content, "evolve"));
             File.WriteAllText(Path.Combine(content, "Resto.Front.Api.qualaTec.dll"), "new dll");
             File.WriteAllText(Path.Combine(content, "evolve", "V2__new.sql"), "select 2;");
-            File.WriteAllText(Path.Combine(pluginDir, "Resto.Front.Api.qualaTec.dll"), "old dll");
+            if (dllBlocked)
+            {
+                Directory.CreateDirectory(Path.Combine(pluginDir, "Resto.Front.Api.qualaTec.dll"));
+            }
+            else
+            {
+                File.WriteAllText(Path.Combine(pluginDir, "Resto.Front.Api.qualaTec.dll"), "old dll");
+            }
             File.WriteAllText(Path.Combine(pluginDir, "application.json"), "{\"pluginVersion\":\"5\"}");
             Directory.CreateDirectory(download);
             ZipFile.CreateFromDirectory(content, Path.Combine(download, "Resto.Front.Api.qualaTec.zip"));
@@ -133,17 +144,21 @@ namespace Plugin.Tests
             Directory.SetCurrentDirectory(workDir);
             try
             {
-                new PluginStarterService(new PluginInstallService()).UpdatePlugin();
+                var update = Record.Exception(() => new PluginStarterService(new PluginInstallService()).UpdatePlugin());
+                Assert.Equal(dllBlocked, update != null);
             }
             finally
             {
                 Directory.SetCurrentDirectory(previousDir);
             }
 
-            Assert.Equal("new dll", File.ReadAllText(Path.Combine(pluginDir, "Resto.Front.Api.qualaTec.dll")));
-            Assert.Equal("select 2;", File.ReadAllText(Path.Combine(pluginDir, "evolve", "V2__new.sql")));
-            Assert.Contains("\"pluginVersion\":\"6\"", File.ReadAllText(Path.Combine(pluginDir, "application.json")));
-            Assert.False(Directory.Exists(download));
+            Assert.Contains("\"pluginVersion\":\"" + (dllBlocked ? 5 : 6) + "\"", File.ReadAllText(Path.Combine(pluginDir, "application.json")));
+            Assert.Equal(dllBlocked, Directory.Exists(download));
+            if (!dllBlocked)
+            {
+                Assert.Equal("new dll", File.ReadAllText(Path.Combine(pluginDir, "Resto.Front.Api.qualaTec.dll")));
+                Assert.Equal("select 2;", File.ReadAllText(Path.Combine(pluginDir, "evolve", "V2__new.sql")));
+            }
             Directory.Delete(workDir, true);
         }
     }

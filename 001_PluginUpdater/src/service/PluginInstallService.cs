@@ -64,6 +64,7 @@ namespace PluginUpdater.service
             {
                 PluginContext.Log.Warn("Try to copy $" + fileInfo.FullName + " to $" + target + " got exception, $" +
                                        e.Message + " $"+ e.StackTrace);
+                throw;
             }
         }
 

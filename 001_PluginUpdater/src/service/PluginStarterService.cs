@@ -24,7 +24,8 @@ namespace PluginUpdater.service
             PluginContext.Log.Info(String.Format("needUpdate is {0}", needUpdate));
             if (needUpdate)
                 pluginInstallService.Extract(updateDirectory);
-            new DirectoryInfo(updateDirectory).Delete(true);
+            if (Directory.Exists(updateDirectory))
+                new DirectoryInfo(updateDirectory).Delete(true);
             PluginContext.Log.Info("Plugin update finish");
         }
 

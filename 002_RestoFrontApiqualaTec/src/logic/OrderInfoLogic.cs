@@ -167,17 +167,16 @@ namespace Resto.Front.Api.qualaTec.logic
         {
             // When a table number is given, the table is taken from any of the orders; First
             // throws if none of them has that number, for example when the lookup went by tableId
-            // and the number disagrees.
+            // and the number disagrees. An order without a table, such as a delivery, gives null.
             return tableNumber != null
                 ? orders.SelectMany(e => e.Tables).First(e => e.Number == (int) tableNumber)
-                : orders.First().Tables.First();
+                : orders.First().Tables.FirstOrDefault();
         }
     
         private BaseOrderInfo ConvertOrdersToBaseOrderInfo(int? tableNumber, IEnumerable<IOrder> orders)
             {
                 ITable table = GetOrderTable(tableNumber, orders);
-                // This null check never triggers, because GetOrderTable either returns a table or
-                // throws.
+                // An order without a table leaves the table id empty and the table number 0.
                 string tableId = table != null ? table.Id.ToString() : null;
                 var ordersInfo = orders.Select(order =>
                     {
@@ -226,7 +225,7 @@ namespace Resto.Front.Api.qualaTec.logic
                         "For table [" + tableNumber + "] found " + orders.Count() + " orders with ZERO sum!");
                 }
 
-                return new BaseOrderInfo() {Orders = ordersInfo, TableNumber = table.Number};
+                return new BaseOrderInfo() {Orders = ordersInfo, TableNumber = table?.Number ?? 0};
             }
 
 

@@ -135,10 +135,10 @@ namespace Resto.Front.Api.qualaTec.logic
 			foreach (Guid itemId in combo.OrderRootItemsByGroups.Values) {
 				DalrarelLogger.Info("step3: " + itemId.ToString());
 				IOrderProductItem productItem;
-				// If an item id is not among this order's product items, productItem stays null
-				// and FillForProductItems would fail on it.
-				productItems.TryGetValue(itemId, out productItem);
-				FillForProductItems(orderNumber, guestDishes, productItem, parentDish.PositionId);
+				// An item id that is not among this order's product items, such as a half-and-half
+				// dish, is skipped here; ProcessOrder adds it as a dish of its own.
+				if (productItems.TryGetValue(itemId, out productItem))
+					FillForProductItems(orderNumber, guestDishes, productItem, parentDish.PositionId);
 			}
 
 		}
@@ -160,8 +160,11 @@ namespace Resto.Front.Api.qualaTec.logic
 			};
 			DishCategoryHelper.FillDishCategory(dish, productItem.Product);
 			DishCategoryHelper.FillDishTaxCategory(dish, productItem.Product);
-			// The guest list must already exist; ProcessOrder creates it before any item of that
-			// guest is handled.
+			// A combo member of another guest may come before that guest's first item, so its list
+			// is created here when ProcessOrder has not done it yet.
+			if (!guestDishes.ContainsKey(productItem.Guest.Id)) {
+				guestDishes.Add(productItem.Guest.Id, new List<Dish>());
+			}
 			guestDishes.FirstOrDefault(x => x.Key == productItem.Guest.Id).Value.Add(dish);
 
 			// Modifiers link to the product position id, not to the combo.

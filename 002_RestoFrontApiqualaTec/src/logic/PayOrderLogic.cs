@@ -474,13 +474,12 @@ namespace Resto.Front.Api.qualaTec.logic
                         }
                         else if (!OrderStatus.Closed.Equals(order.Status))
                         {
-                            // This value is overwritten by generatePayInfo below, so leftover open
-                            // sub-orders do not change what is returned.
+                            // A leftover open sub-order is reported instead of the pay info below.
                             result = new PayException("UNFINISHED_PAY_ERROR", "После оплаты остались не закрытые подзаказы!");
                         }
                     }
 
-                    result = generatePayInfo(rId, billId, true);
+                    result = result ?? generatePayInfo(rId, billId, true);
                 }
                 catch (PayException e)
                 {

@@ -21,7 +21,7 @@ namespace Resto.Front.Api.qualaTec.mono.utils
             + ALPHABET.ToLower()
             + ALPHABET.ToUpper();
         /// <summary>
-        /// Shared Random is not thread-safe; concurrent sessions may call it at once.
+        /// Shared Random is not thread-safe, so concurrent sessions take it under a lock.
         /// </summary>
         private static Random rnd = new Random();
 
@@ -31,9 +31,12 @@ namespace Resto.Front.Api.qualaTec.mono.utils
         private static string GenerateTraceId()
         {
             var randomString = new char[6]; //generate 6 letters length
-            for (var i = 0; i < randomString.Length; i++)
+            lock (rnd)
             {
-                randomString[i] = TRACE_CHARS[rnd.Next(TRACE_CHARS.Length)];
+                for (var i = 0; i < randomString.Length; i++)
+                {
+                    randomString[i] = TRACE_CHARS[rnd.Next(TRACE_CHARS.Length)];
+                }
             }
             return new String(randomString);
         }

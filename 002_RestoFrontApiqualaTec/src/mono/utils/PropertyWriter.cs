@@ -21,6 +21,8 @@ namespace Resto.Front.Api.qualaTec.mono.utils
 
             foreach (var propertyInfo in properties)
             {
+                // Indexers, such as a string's characters, have no value of their own.
+                if (propertyInfo.GetIndexParameters().Length > 0) continue;
                 string name = propertyInfo.Name;
                 object pObject = propertyInfo.GetValue(obj, null);
 
@@ -54,8 +56,8 @@ namespace Resto.Front.Api.qualaTec.mono.utils
         }
 
         /// <summary>
-        /// Returns an empty string when currentPath is in exclusions; nested calls pass currentPath
-        /// with a "." appended.
+        /// Returns an empty string when currentPath is in exclusions; a property is skipped when
+        /// currentPath + "." + its name is, and nested calls pass that path.
         /// </summary>
         public static string WritePropertiesWithExlusions(object obj, string currentPath, HashSet<string> exclusions)
         {
@@ -70,8 +72,9 @@ namespace Resto.Front.Api.qualaTec.mono.utils
 
             foreach (var propertyInfo in properties)
             {
-
+                if (propertyInfo.GetIndexParameters().Length > 0) continue;
                 string name = propertyInfo.Name;
+                if (exclusions.Contains(currentPath + "." + name)) continue;
                 object pObject = propertyInfo.GetValue(obj, null);
 
                 if (pObject is ICollection coll)
@@ -84,7 +87,7 @@ namespace Resto.Front.Api.qualaTec.mono.utils
                         {
                             sb.Append(',');
                         }
-                        sb.Append(WritePropertiesWithExlusions(it, currentPath + ".", exclusions));
+                        sb.Append(WritePropertiesWithExlusions(it, currentPath + "." + name, exclusions));
                     }
                     sb.Append("],");
                 }

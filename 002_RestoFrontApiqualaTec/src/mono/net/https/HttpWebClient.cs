@@ -54,14 +54,16 @@ namespace Resto.Front.Api.qualaTec.mono.net.https
                 DalrarelLogger.Info(method.Name + " to " + url + " with headers " + DumpHeaderNames(headers));
             }
 
-            var response = (HttpWebResponse) request.GetResponse();
+            using (var response = (HttpWebResponse) request.GetResponse())
             // A missing response stream is read as empty. DeserializeObject then returns
             // default(T) for empty content.
-            var dataStreamT = new StreamReader(response.GetResponseStream() ?? Stream.Null);
-            var content = dataStreamT.ReadToEnd();
-            DalrarelLogger.Info("Response " + content);
+            using (var dataStreamT = new StreamReader(response.GetResponseStream() ?? Stream.Null))
+            {
+                var content = dataStreamT.ReadToEnd();
+                DalrarelLogger.Info("Response " + content);
 
-            return JsonConvert.DeserializeObject<T>(content);
+                return JsonConvert.DeserializeObject<T>(content);
+            }
         }
 
         /// <summary>

@@ -40,7 +40,7 @@ namespace Resto.Front.Api.qualaTec.mono.processors.logic.handlers
                                        + $"billId: {getBillPayload.BillId}" + "}";
             try
             {
-                DalrarelLogger.Info(PerformCommonInfo + "} start...");
+                DalrarelLogger.Info(PerformCommonInfo + " start...");
                 OperationInfoI operationInfoI = null;
                 try
                 {
