@@ -143,7 +143,8 @@ namespace Resto.Front.Api.qualaTec
         private string getRestoVersion(string row)
         {
             var version = row.Substring(row.IndexOf(SEARCH_VERSION_TOKEN) + SEARCH_VERSION_TOKEN.Length);
-            return version.IndexOf(" ") < 0 ? version : version.Substring(0, version.IndexOf(" "));
+            int end = version.IndexOf(" ");
+            return end < 0 ? version : version.Substring(0, end);
         }
 
         /// <summary>
