@@ -46,11 +46,7 @@ namespace PluginUpdater.service
             }
 
             int newVersion = GetVersionInfo(updateVersionInfo);
-            var currenPluginPath = new[]
-            {
-                Consts.RestoPlace + @"application.json"
-            };
-            string currentVersionInfo = Path.Combine(currenPluginPath);
+            string currentVersionInfo = Path.Combine(Consts.RestoPlace, Consts.VersionInfoFileName);
             int currentVersion = GetVersionInfo(currentVersionInfo);
 
             PluginContext.Log.Info(String.Format("Current version is {0}", currentVersion) +
