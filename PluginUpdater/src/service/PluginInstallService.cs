@@ -11,28 +11,28 @@ namespace PluginUpdater.service
         public void Extract(string updateDirectory)
         {
             PluginContext.Log.Info("Try to extract new version");
-            string path = Path.Combine(Consts.RestoPlace, Consts.TempDirectoryName);
-            if (Directory.Exists(path))
+            string tempDirectory = Path.Combine(Consts.RestoPlace, Consts.TempDirectoryName);
+            if (Directory.Exists(tempDirectory))
             {
-                PluginContext.Log.Info("Find temp directory " + path + ", deleting it");
-                new DirectoryInfo(path).Delete(true);
+                PluginContext.Log.Info("Find temp directory " + tempDirectory + ", deleting it");
+                new DirectoryInfo(tempDirectory).Delete(true);
             }
             
-            ZipFile.ExtractToDirectory(Path.Combine(updateDirectory, Consts.FileName), path);
+            ZipFile.ExtractToDirectory(Path.Combine(updateDirectory, Consts.FileName), tempDirectory);
 
             var targetDirectory = new DirectoryInfo(Consts.RestoPlace).FullName;
             string versionInfoFile = Path.Combine(targetDirectory, Consts.VersionInfoFileName);
             ISet<string> excludedFiles = getExcludedFiles(versionInfoFile, targetDirectory);
-            CopyFiles(new DirectoryInfo(path), targetDirectory, excludedFiles);
+            CopyFiles(new DirectoryInfo(tempDirectory), targetDirectory, excludedFiles);
 
             PluginContext.Log.Info("Copy successful, try to copy application.json");
             
             CopyFile(new FileInfo(Path.Combine(updateDirectory, Consts.VersionInfoFileName)), versionInfoFile);
             
-            if (Directory.Exists(path))
+            if (Directory.Exists(tempDirectory))
             {
-                PluginContext.Log.Info("Deleting temp directory " + path);
-                new DirectoryInfo(path).Delete(true);
+                PluginContext.Log.Info("Deleting temp directory " + tempDirectory);
+                new DirectoryInfo(tempDirectory).Delete(true);
             }
         }
 
@@ -78,7 +78,7 @@ namespace PluginUpdater.service
                 {
                     continue;
                 }
-                CopyFile(f, Path.Combine(targetDirectory, f.Name));
+                CopyFile(f, targetFile);
             }
             DirectoryInfo[] directories = directoryInfo.GetDirectories(); 
             foreach (var dir in directories)
