@@ -32,7 +32,7 @@ namespace Resto.Front.Api.qualaTec.logic
             // At least one of tableId, tableNumber, orderNumber or billId must be set.
             if (string.IsNullOrEmpty(tableId) && !tableNumber.HasValue && !orderNumber.HasValue && billId == null)
             {
-                throw new PayException("TABLE_NOT_FOUND", "tableNumber and orderNumber and orderId contains null values!");
+                throw new PayException(SubStatuses.TABLE_NOT_FOUND, "tableNumber and orderNumber and orderId contains null values!");
             }
 
             var orderList = GetOrdersList(tableNumber, tableId, orderNumber, billId);
@@ -154,7 +154,7 @@ namespace Resto.Front.Api.qualaTec.logic
             // source orders are filtered more than once.
             int count = orders.Count();
             if (count==0) {
-                throw new PayException("ORDER_NOT_FOUND");
+                throw new PayException(SubStatuses.ORDER_NOT_FOUND);
             }
             DalrarelLogger.Info("Found "+ count + " order(s).");
 
@@ -221,7 +221,7 @@ namespace Resto.Front.Api.qualaTec.logic
                 // set, so this branch is not reached from GetBillInfo.
                 if (ordersInfo.Count == 0)
                 {
-                    throw new PayException("ORDER_NOT_FOUND",
+                    throw new PayException(SubStatuses.ORDER_NOT_FOUND,
                         "For table [" + tableNumber + "] found " + orders.Count() + " orders with ZERO sum!");
                 }
 

@@ -74,7 +74,7 @@ namespace Resto.Front.Api.qualaTec.logic
                 {
                     DalrarelLogger.Info("Can't found infoByChildOrders.");
                     checkInDeleted(billId);
-                    throw new PayException("ORDER_NOT_FOUND");
+                    throw new PayException(SubStatuses.ORDER_NOT_FOUND);
                 }
 
                 return orderByChildren;
@@ -93,23 +93,23 @@ namespace Resto.Front.Api.qualaTec.logic
         {
             if (CollectionUtils<IPaymentItem>.isEmpty(PluginContext.Operations.GetPaymentTypes()))
             {
-                throw new PayException("NOT_FOUND_MONO_PAYMENT_TYPE");
+                throw new PayException(SubStatuses.NOT_FOUND_MONO_PAYMENT_TYPE);
             }
 
             var paymentType = GetAvailablePaymentType();
             if (paymentType == null)
             {
-                throw new PayException("NOT_FOUND_MONO_PAYMENT_TYPE");
+                throw new PayException(SubStatuses.NOT_FOUND_MONO_PAYMENT_TYPE);
             }
 
             if (string.IsNullOrEmpty(billId))
             {
-                throw new PayException("WRONG_BILL_ID", "bill id is null or empty!");
+                throw new PayException(SubStatuses.WRONG_BILL_ID, "bill id is null or empty!");
             }
 
             if (sum == null)
             {
-                throw new PayException("NULL_REQUEST_SUM", "sum is null!");
+                throw new PayException(SubStatuses.NULL_REQUEST_SUM, "sum is null!");
             }
         }
 
@@ -161,7 +161,7 @@ namespace Resto.Front.Api.qualaTec.logic
                     deletedNumbersBuilder.Append(deletedChidOrder.Number).Append(",");
                 }
 
-                throw new PayException("PAY_ERROR", $"Необходим рукопашный разбор ситуации! Присутсвуют удаленные подзаказы [{deletedNumbersBuilder}]");
+                throw new PayException(SubStatuses.PAY_ERROR, $"Необходим рукопашный разбор ситуации! Присутсвуют удаленные подзаказы [{deletedNumbersBuilder}]");
             }
 
             // Paid sub-orders must carry only the plugin's payment type. A foreign payment raises
@@ -183,7 +183,7 @@ namespace Resto.Front.Api.qualaTec.logic
                         sb.Append("ид заказа: " + unresolvedChildOrder.Id + ", номер заказа: " + unresolvedChildOrder.Number + ", сумма: " + unresolvedChildOrder.FullSum + ", статус: " + unresolvedChildOrder.Status);
                     }
                     sb.AppendLine("]");
-                    throw new PayException("PAY_ERROR", sb.ToString());//400 - бизнесовая ошибка о том что нельзя продолжить - по русски: не все гости оплатили счета! Их дочерние ордера должны быть NIP состоянии, но так же есть проблемные - оплата прервана
+                    throw new PayException(SubStatuses.PAY_ERROR, sb.ToString());//400 - бизнесовая ошибка о том что нельзя продолжить - по русски: не все гости оплатили счета! Их дочерние ордера должны быть NIP состоянии, но так же есть проблемные - оплата прервана
                 }
 
                 // tryPay returns the first failure instead of throwing, because it runs inside a
@@ -191,7 +191,7 @@ namespace Resto.Front.Api.qualaTec.logic
                 Exception exception = tryPay(billId, childOrders4Resolve.ConvertAll(input => input.Id.ToString()));//try перевод подзаказов в closed
                 if (exception != null)
                 {
-                    throw exception is PayException ? exception : new PayException("PAY_ERROR", exception.Message, exception);
+                    throw exception is PayException ? exception : new PayException(SubStatuses.PAY_ERROR, exception.Message, exception);
                 }
 
                 //только теперь
@@ -258,7 +258,7 @@ namespace Resto.Front.Api.qualaTec.logic
                 case OrderStatus.Deleted:
                     OrderData deletedOrderData = dbManager.getOrderById(orderInfo.Id.ToString());//здесь можем тоже найти Incognito с именем предыдущего официанта
                     var waiterActivatedDeleted = deletedOrderData == null ? "" : (" " + (deletedOrderData.getUpdatetmst() == null ? "" : deletedOrderData.getUpdatetmst().ToString()) + "официантом: " + deletedOrderData.getWaiter());
-                    throw new PayException("PAY_ERROR_ORDER_DELETED", "Заказ " + orderInfo.Number + " удален" + waiterActivatedDeleted + "!");
+                    throw new PayException(SubStatuses.PAY_ERROR_ORDER_DELETED, "Заказ " + orderInfo.Number + " удален" + waiterActivatedDeleted + "!");
 
                 // order is already closed
                 case OrderStatus.Closed:
@@ -304,7 +304,7 @@ namespace Resto.Front.Api.qualaTec.logic
             if (payedSum < order.ResultSum || payedSum > order.ResultSum)
             {
                 DalrarelLogger.Info("check sum -> detect WRONG_REQUEST_SUM");
-                throw new PayException("WRONG_REQUEST_SUM",
+                throw new PayException(SubStatuses.WRONG_REQUEST_SUM,
                     "Different request sum and order sum (requestSum: " + payedSum + ", orderSum: " + order.ResultSum + ")!");
             }
             DalrarelLogger.Info("check sum -> all is ok!");
@@ -314,7 +314,7 @@ namespace Resto.Front.Api.qualaTec.logic
         {
             if (!PluginContext.Operations.IsAllCafeSessionsOpen())
             {
-                throw new PayException("PAY_ERROR", "Оплатить заказ не смогли по причине отсутствия открытой кассы.");
+                throw new PayException(SubStatuses.PAY_ERROR, "Оплатить заказ не смогли по причине отсутствия открытой кассы.");
             }
         }
 
@@ -326,12 +326,12 @@ namespace Resto.Front.Api.qualaTec.logic
             // Zero or several payments give FAIL_PAYMENTS_COUNT.
             if (orderData.Payments == null || orderData.Payments.Count != 1)
             {
-                throw new PayException("FAIL_PAYMENTS_COUNT");
+                throw new PayException(SubStatuses.FAIL_PAYMENTS_COUNT);
             }
             CheckAlienPay(orderData);
             if (sum < orderData.ResultSum || sum > orderData.ResultSum)
             {
-                throw new PayException("WRONG_REQUEST_SUM",
+                throw new PayException(SubStatuses.WRONG_REQUEST_SUM,
                     "Different request sum and order sum (requestSum: " + sum + ", orderSum: " + orderData.ResultSum + ")!");
             }
             return generatePayInfo(rId, billId, false);
@@ -344,7 +344,7 @@ namespace Resto.Front.Api.qualaTec.logic
             var hasAnotherPaymentExist = order.Payments.Any(e => !currentPaymentType.Equals(e.Type));
             if (hasAnotherPaymentExist)
             {
-                throw new PayException("ALIEN_PAY", "Заказ " + order.Number + " содержит чужой тип оплати!");
+                throw new PayException(SubStatuses.ALIEN_PAY, "Заказ " + order.Number + " содержит чужой тип оплати!");
             }
         }
 
@@ -475,7 +475,7 @@ namespace Resto.Front.Api.qualaTec.logic
                         else if (!OrderStatus.Closed.Equals(order.Status))
                         {
                             // A leftover open sub-order is reported instead of the pay info below.
-                            result = new PayException("UNFINISHED_PAY_ERROR", "После оплаты остались не закрытые подзаказы!");
+                            result = new PayException(SubStatuses.UNFINISHED_PAY_ERROR, "После оплаты остались не закрытые подзаказы!");
                         }
                     }
 
@@ -489,7 +489,7 @@ namespace Resto.Front.Api.qualaTec.logic
                 }
                 catch (EntityAlreadyInUseException e)
                 {
-                    result = new PayException("PAY_ERROR", e.Message, e);
+                    result = new PayException(SubStatuses.PAY_ERROR, e.Message, e);
                 }
                 catch (Exception e)
                 {
@@ -511,11 +511,11 @@ namespace Resto.Front.Api.qualaTec.logic
 
                         PluginContext.Operations.AddErrorMessage(message, PaymentTypeProvider.getSenderName4Notification());
 
-                        result = new PayException("UNFINISHED_PAY_ERROR", message + "===>>>" + e, e);
+                        result = new PayException(SubStatuses.UNFINISHED_PAY_ERROR, message + "===>>>" + e, e);
                     }
                     else
                     {
-                        result = new PayException("PAY_ERROR", e.Message, e);
+                        result = new PayException(SubStatuses.PAY_ERROR, e.Message, e);
                     }
                 }
             });
@@ -535,7 +535,7 @@ namespace Resto.Front.Api.qualaTec.logic
                 }
             }
 
-            throw new PayException("PAY_ERROR", "OperationResult is null");
+            throw new PayException(SubStatuses.PAY_ERROR, "OperationResult is null");
         }
 
         protected virtual IReadOnlyList<IOrder> splitOrder(IOrder o)
@@ -606,7 +606,7 @@ namespace Resto.Front.Api.qualaTec.logic
             {
                 var orderGuid = deletedChildren.First().getGuid();
                 checkInDeleted(orderGuid);//здесь можем тоже найти Incognito с именем предыдущего официанта
-                throw new PayException("PAY_ERROR", "Найденный заказ в БД " +
+                throw new PayException(SubStatuses.PAY_ERROR, "Найденный заказ в БД " +
                                                                               orderGuid +
                                                                               " не доступен для работы!");
             }
@@ -688,7 +688,7 @@ namespace Resto.Front.Api.qualaTec.logic
             if (orderData != null && OrderStatus.Deleted.ToString().Equals(orderData.getState()))
             {
                 var waiterActivatedDeleted = orderData == null ? "" : (" " + (orderData.getUpdatetmst() == null ? "" : orderData.getUpdatetmst().ToString()) + "официантом: " + orderData.getWaiter());
-                throw new PayException("PAY_ERROR_ORDER_DELETED", "Заказ " + orderData.getNumber() + " удален" + waiterActivatedDeleted + "!");
+                throw new PayException(SubStatuses.PAY_ERROR_ORDER_DELETED, "Заказ " + orderData.getNumber() + " удален" + waiterActivatedDeleted + "!");
             }
         }
 
@@ -722,7 +722,7 @@ namespace Resto.Front.Api.qualaTec.logic
             );
             if (!isNew)
             {
-                payOrderInfo.SubState = "ALREADY_PAID";
+                payOrderInfo.SubState = SubStatuses.ALREADY_PAID;
             }
 
             payOrderInfo.Guests = OrderOperationSupport.BuildOrderGuestsInfo(childOrders);
@@ -763,7 +763,7 @@ namespace Resto.Front.Api.qualaTec.logic
                 DalrarelLogger.Info("Не могу записать тестовые данные в бд: " + e.Message + "\n");
                 PluginContext.Operations.AddErrorMessage("Системные файлы заблокированы. Необходимо перезагрузить компьютер.",
                     PaymentTypeProvider.getSenderName4Notification());
-                throw new PayException("PAY_ERROR", e.Message, e);
+                throw new PayException(SubStatuses.PAY_ERROR, e.Message, e);
             }
         }
 
@@ -865,7 +865,7 @@ namespace Resto.Front.Api.qualaTec.logic
                     {
                         OrderData deletedOrderData = dbManager.getOrderById(order.Id.ToString());
                         var waiterActivatedDeleted = deletedOrderData == null ? "" : (" " + (deletedOrderData.getUpdatetmst() == null ? "" : deletedOrderData.getUpdatetmst().ToString()) + "официантом: " + deletedOrderData.getWaiter());
-                        throw new PayException("PAY_ERROR_ORDER_DELETED", "Заказ " + order.Number + " удален" + waiterActivatedDeleted + "!");
+                        throw new PayException(SubStatuses.PAY_ERROR_ORDER_DELETED, "Заказ " + order.Number + " удален" + waiterActivatedDeleted + "!");
                     }
 
                     if (order.Status == OrderStatus.Closed)
@@ -890,7 +890,7 @@ namespace Resto.Front.Api.qualaTec.logic
                 sb.Append("Отсутсвует данные по счетам [");
                 sb.Append(CollectionUtils<int>.makeStringFromListElements(notFoundOrderNumbers.ToList(), ","));
                 sb.Append("]");
-                throw new PayException("ORDER_NOT_FOUND", sb.ToString());
+                throw new PayException(SubStatuses.ORDER_NOT_FOUND, sb.ToString());
             }
 
             decimal total = default;
@@ -908,7 +908,7 @@ namespace Resto.Front.Api.qualaTec.logic
             // bill. For example, a paid 100 plus an open 50 requires a sum of 150.
             if (total != sum.Value)
             {
-                throw new PayException("WRONG_REQUEST_SUM",
+                throw new PayException(SubStatuses.WRONG_REQUEST_SUM,
                     "Different request sum and total orders sum (requestSum: " + sum + ", ordersSum: " +
                     total + ")!");
             }
@@ -971,7 +971,7 @@ namespace Resto.Front.Api.qualaTec.logic
                 {
                     if (!billId.Equals(dbOrderData.getRootGuid()))
                     {
-                        throw new PayException("PAY_ERROR", "Заказ с номером " + dbOrderData.getNumber() + " не принадлежит рутовому заказу " + billId);
+                        throw new PayException(SubStatuses.PAY_ERROR, "Заказ с номером " + dbOrderData.getNumber() + " не принадлежит рутовому заказу " + billId);
                     }
 
                     if (!orders.ContainsKey(dbOrderData.getNumber()))

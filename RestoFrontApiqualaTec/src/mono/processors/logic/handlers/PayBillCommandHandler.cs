@@ -1,4 +1,5 @@
 using System;
+using Resto.Front.Api.qualaTec.logic;
 using Resto.Front.Api.qualaTec.mono.processors.input.payloads;
 using Resto.Front.Api.qualaTec.mono.processors.logic.pay;
 using Resto.Front.Api.qualaTec.mono.utils;
@@ -56,7 +57,7 @@ namespace Resto.Front.Api.qualaTec.mono.processors.logic.handlers
                 string causeType = getTypeOfCause(e);
                 string message;
                 // "PAY_ERROR" is the default sub-state when the exception is not a PayException.
-                string subState = "PAY_ERROR";
+                string subState = SubStatuses.PAY_ERROR;
                 if (e is PayException)
                 {
                     PayException payException = (PayException) e;

@@ -46,7 +46,7 @@ namespace Resto.Front.Api.qualaTec.mono.processors.logic.pay {
             decimal resultSum = order.ResultSum - GetBonusSum(order);
             if (payedSum != resultSum) {
                 DalrarelLogger.Info("check delivery sum -> detect WRONG_REQUEST_SUM");
-                throw new PayException("WRONG_REQUEST_SUM",
+                throw new PayException(SubStatuses.WRONG_REQUEST_SUM,
                     $"Different request sum and order sum (requestSum: {payedSum}, orderSum: {resultSum})!");
             }
             DalrarelLogger.Info("Check sum is ok");
@@ -54,7 +54,7 @@ namespace Resto.Front.Api.qualaTec.mono.processors.logic.pay {
 
         public override void CheckLogicEnabled() {
             if (!deliveryHelper.isFoundDeliveryPaymentType()) {
-                throw new PayException("NOT_FOUND_DELIVERY_PAYMENT_TYPE",
+                throw new PayException(SubStatuses.NOT_FOUND_DELIVERY_PAYMENT_TYPE,
                     $" foundDeliveryPaymentType: {deliveryHelper.isFoundDeliveryPaymentType()}");
             }
         }
@@ -81,7 +81,7 @@ namespace Resto.Front.Api.qualaTec.mono.processors.logic.pay {
             bool foundAlienPayment = order.Payments.Where(e =>
                 !currentPaymentType.Equals(e.Type)).Any(e=> !bonusTypes.Contains(e.Type.Id.ToString()));
             if (foundAlienPayment) {
-                throw new PayException("ALIEN_PAY", "Заказ " + order.Number + " содержит чужой тип оплати!");
+                throw new PayException(SubStatuses.ALIEN_PAY, "Заказ " + order.Number + " содержит чужой тип оплати!");
             }
         }
 
@@ -209,7 +209,7 @@ namespace Resto.Front.Api.qualaTec.mono.processors.logic.pay {
                 ordersWithSplitConstraint.ForEach(o => prepareOrder(additionalData, credentials, o.Id));
                 // The exception is thrown even if only one of the orders needs splitting; none of
                 // the orders are returned in that case.
-                throw new PayException("NEED_SPLIT_DELIVERY_ORDER");
+                throw new PayException(SubStatuses.NEED_SPLIT_DELIVERY_ORDER);
             }
             return responseOrders;
         }
@@ -222,7 +222,7 @@ namespace Resto.Front.Api.qualaTec.mono.processors.logic.pay {
                 // NEED_SPLIT_DELIVERY_ORDER code that CheckAndSplit uses, so callers handle both
                 // cases the same way.
                 if (splitMessages.Contains(ex.Message.ToLower())) {
-                    throw new PayException("NEED_SPLIT_DELIVERY_ORDER", ex.Message, ex);
+                    throw new PayException(SubStatuses.NEED_SPLIT_DELIVERY_ORDER, ex.Message, ex);
                 }
                 throw;
             }

@@ -65,7 +65,7 @@ namespace Resto.Front.Api.qualaTec.mono.processors.logic.pay
 				return result;
             }
 			//else
-				throw new PayException("ORDER_NOT_FOUND");
+				throw new PayException(SubStatuses.ORDER_NOT_FOUND);
         }
 
         internal PayOrderInfo payBills(string rId, string billId, decimal? sum, List<int> origOrderNumbers, FiscalDataRow[] payerInfo)
