@@ -214,7 +214,7 @@ namespace Resto.Front.Api.qualaTec
                 // собираем путь к "папке" evolve - /evolve/migrations
 
                 var evolveDbBasePath =
-                    Path.Combine(@"Plugins/Resto.Front.Api.qualaTec/", @"evolve/migrations");
+                    Path.Combine(Consts.RESTO_PLACE, @"evolve/migrations");
 
                 Evolve evolve = new Evolve(sqliteConnection, msg => DalrarelLogger.Info(msg))
                 {

@@ -100,7 +100,7 @@ namespace Resto.Front.Api.qualaTec
             if (paymentType == null) return false;
 
             var currentName = paymentType.Name;
-            var nameEquals = "Zalratec".Equals(currentName);
+            var nameEquals = PaymentTypeProvider.PAYM_SYS_EXP.Equals(currentName);
 
             return nameEquals
                    && paymentType.Kind == PaymentTypeKind.External
@@ -121,7 +121,7 @@ namespace Resto.Front.Api.qualaTec
             if (paymentType == null) return false;
 
             var currentName = paymentType.Name;
-            var nameEquals = "DALRAREL Delivery".Equals(currentName);
+            var nameEquals = PaymentTypeProvider.PAYM_SYS_EXP_DELIVERY.Equals(currentName);
 
             return nameEquals
                    && paymentType.Kind == PaymentTypeKind.External

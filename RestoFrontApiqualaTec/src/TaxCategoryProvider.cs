@@ -48,7 +48,7 @@ namespace Resto.Front.Api.qualaTec {
 				}
 				// The display name gets the percent appended, for example "VAT" with 20 becomes
 				// "VAT (20%)".
-				categories.Add(new TaxCategoryInfo(category.Id.ToString(), buildTaxCategoryName(category.Name, category.VatPercent), "tax", category.VatPercent));
+				categories.Add(new TaxCategoryInfo(category.Id.ToString(), buildTaxCategoryName(category.Name, category.VatPercent), CategoryType.TAX, category.VatPercent));
 			}
 			return categories;
 		}

@@ -54,7 +54,7 @@ namespace Resto.Front.Api.qualaTec
             }
             RestaurantInfo restaurantInfo = getRestaurantInfo();
             return new VersionInfo(pluginVersionInfo.PluginVersion,
-                convertWithFormats(INPUT_FORMAT_4_BUILD, "yyyy.MM.dd HH:mm:ss",
+                convertWithFormats(INPUT_FORMAT_4_BUILD, Consts.TMST_FORMAT,
                     new PluginInfoDataBuilder().getPluginInfo().getPluginCompilationTimestamp()),
                 restaurantInfo.getRestaurantVersion(), restaurantInfo.getRestaurantLicenseDateEnd(),
                 partnerId, pluginVersionInfo.DevelopVersion, pluginVersionInfo.ApiVersion);

@@ -42,7 +42,7 @@ namespace Resto.Front.Api.qualaTec.logic
             // rather than an empty response.
             return ConvertOrdersToOrderResponseWithRequestId(rId, tableNumber,
                 orderList.Where(order => order.ResultSum > 0).
-                Where(order => order.TryGetOrderExternalDataByKey("dalrarelRootId") == null));
+                Where(order => order.TryGetOrderExternalDataByKey(SplitOrderHelper.DALRAREL_ROOT_Id) == null));
         }
 
 
@@ -250,7 +250,7 @@ namespace Resto.Front.Api.qualaTec.logic
             };
             orderInfo.Guests = OrderOperationSupport.BuildOrderGuestsInfo(new List<IOrder> {order});
             orderInfo.TableId = tableId;
-            orderInfo.Created = DateTimeConvertHelper.toString("yyyy.MM.dd HH:mm:ss", order.OpenTime);
+            orderInfo.Created = DateTimeConvertHelper.toString(Consts.TMST_FORMAT, order.OpenTime);
             orderInfo.BonusSum = bonusService.GetBonusSum(order);
             orderInfo.Discounts = new DiscountsDto(
                 order.AppliedDiscounts
@@ -264,7 +264,7 @@ namespace Resto.Front.Api.qualaTec.logic
             orderInfo.IsBanquetOrder = order.IsBanquetOrder;
             // PricingTime is sent only for banquet orders that have one set; otherwise it stays
             // null.
-            orderInfo.PricingTime = order.IsBanquetOrder && order.PricingTime.HasValue ? DateTimeConvertHelper.toString("yyyy.MM.dd HH:mm:ss", order.PricingTime) : null;
+            orderInfo.PricingTime = order.IsBanquetOrder && order.PricingTime.HasValue ? DateTimeConvertHelper.toString(Consts.TMST_FORMAT, order.PricingTime) : null;
             return orderInfo;
         }
     }

@@ -125,8 +125,8 @@ namespace Resto.Front.Api.qualaTec.logic
 				OrderNumber = orderNumber,
 				Type = TYPE_OF_COMBO,
 				DishId = null,
-				Category = "Блюдо без категории",
-				CategoryId = "-1" // идентификатор категории (устанавливаем в -1)
+				Category = DishCategoryHelper.DEFAULT_CATEGORY,
+				CategoryId = DishCategoryHelper.DEFAULT_CATEGORY_ID // идентификатор категории (устанавливаем в -1)
 			};
 
 			DalrarelLogger.Info(string.Format("step1: {0} => {1}", guestId, string.Join(",", guestDishes.Keys)));
@@ -209,8 +209,8 @@ namespace Resto.Front.Api.qualaTec.logic
 				OrderNumber = orderNumber,
 				Type = TYPE_OF_COMPOUND,
 				PositionId = productItem.Id.ToString(),
-				Category = "Блюдо без категории",
-				CategoryId = "-1" // идентификатор категории (устанавливаем в -1)
+				Category = DishCategoryHelper.DEFAULT_CATEGORY,
+				CategoryId = DishCategoryHelper.DEFAULT_CATEGORY_ID // идентификатор категории (устанавливаем в -1)
 			};
 			guestDishes.FirstOrDefault(x => x.Key == productItem.Guest.Id).Value.Add(dish);
 

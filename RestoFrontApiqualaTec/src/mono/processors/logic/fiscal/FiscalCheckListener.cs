@@ -4,6 +4,7 @@ using Resto.Front.Api.Data.Cheques;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.qualaTec.mono.processors.dto;
 using Resto.Front.Api.qualaTec.mono.processors.input.payloads;
+using Resto.Front.Api.qualaTec.mono.processors.logic.pay;
 using System.Xml.Linq;
 
 namespace Resto.Front.Api.qualaTec.mono.processors.logic.fiscal
@@ -39,10 +40,10 @@ namespace Resto.Front.Api.qualaTec.mono.processors.logic.fiscal
             IOrder order = PluginContext.Operations.TryGetOrderById(orderId);
             // Orders that are not found, or that have no "fiscalData" external data, return null
             // and add nothing to the receipt.
-            if (order != null && order.TryGetOrderExternalDataByKey("fiscalData") != null)
+            if (order != null && order.TryGetOrderExternalDataByKey(SplitOrderHelper.FISCAL_DATA) != null)
             {           
                 XElement cashCheque = new XElement(XName.Get("doc"));
-                string fiscalData = order.TryGetOrderExternalDataByKey("fiscalData");
+                string fiscalData = order.TryGetOrderExternalDataByKey(SplitOrderHelper.FISCAL_DATA);
                 // The stored data must be a JSON array of key/value rows; malformed JSON throws
                 // here.
                 FiscalDataRow[] fiscalDataRows =JsonConvert.DeserializeObject<FiscalDataRow[]>(fiscalData);

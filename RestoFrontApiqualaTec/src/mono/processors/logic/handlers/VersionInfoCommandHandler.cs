@@ -40,7 +40,7 @@ namespace Resto.Front.Api.qualaTec.mono.processors.logic.handlers
                 // The last run time is formatted as "yyyy.MM.dd HH:mm:ss", for example "2020.01.31
                 // 14:05:09".
                 updateInfo = new UpdateInfo(findTaskInfo.TaskName, findTaskInfo.IsEnabled, 
-                    DateTimeConvertHelper.toString("yyyy.MM.dd HH:mm:ss",findTaskInfo.LastRunTime) , findTaskInfo.LastTaskResult);
+                    DateTimeConvertHelper.toString(Consts.TMST_FORMAT,findTaskInfo.LastRunTime) , findTaskInfo.LastTaskResult);
             }
             VersionInfo versionInfo = CommonServiceRegistry.VersionInfo;
             DalrarelLogger.Info("VersionInfoCommandHandler finished....");

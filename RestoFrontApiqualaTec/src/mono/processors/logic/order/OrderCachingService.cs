@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.qualaTec.logic;
+using Resto.Front.Api.qualaTec.mono.processors.logic.pay;
 
 namespace Resto.Front.Api.qualaTec.mono.processors.logic.order { 
     /// <summary>
@@ -65,7 +66,7 @@ namespace Resto.Front.Api.qualaTec.mono.processors.logic.order {
             // GetChangedOrders applies the same filters so both lists stay consistent.
             return activeOrders
                 .Where(order => order.ResultSum > decimal.Zero)
-                .Where(order => order.TryGetOrderExternalDataByKey("dalrarelRootId") == null)
+                .Where(order => order.TryGetOrderExternalDataByKey(SplitOrderHelper.DALRAREL_ROOT_Id) == null)
                 .Select(e => new ShortOrderCacheInfo {
                     OrderId = e.Id.ToString(), 
                     Revision = e.Revision.ToString()
@@ -85,7 +86,7 @@ namespace Resto.Front.Api.qualaTec.mono.processors.logic.order {
             return activeOrders
                 .Where(e => updatedOrders.Contains(e.Id))
                 .Where(order => order.ResultSum > decimal.Zero)
-                .Where(order => order.TryGetOrderExternalDataByKey("dalrarelRootId") == null)
+                .Where(order => order.TryGetOrderExternalDataByKey(SplitOrderHelper.DALRAREL_ROOT_Id) == null)
                 .Where(FilterBillAndNewOrders).Select(e => new CacheOrderInfo {
                     OrderInfo = orderInfoLogic.GetOrderForCache(e),
                     Tables = e.Tables.Select(v => v.Number).ToHashSet()

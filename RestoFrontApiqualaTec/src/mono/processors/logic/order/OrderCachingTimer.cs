@@ -42,7 +42,7 @@ namespace Resto.Front.Api.qualaTec.mono.processors.logic.order {
 
         private void SendOrderCacheResponse() {
             OrderCacheResponse orderCacheResponse = orderCachingService.GetOrderCacheResponse();
-            monoConnector.PerformSend(orderCacheResponse, monoConnector.GetMonoUrl(), "/callback/webhook", false);
+            monoConnector.PerformSend(orderCacheResponse, monoConnector.GetMonoUrl(), MonoConnector.COMMON_WEBHOOK_CONTEXT, false);
         }
     }
 }

@@ -7,7 +7,7 @@ using Resto.Front.Api.Editors.Stubs;
 using Resto.Front.Api.qualaTec.mono.processors.input.payloads;
 using Resto.Front.Api.qualaTec.mono.utils;
 using Resto.Front.Api.qualaTec.logic;
-using Resto.Front.Api.qualaTec.logic;
+using Resto.Front.Api.qualaTec.mono.processors.logic.pay;
 using Resto.Front.Api.Data.Organization.Sections;
 using System;
 using System.Collections.Generic;
@@ -234,7 +234,7 @@ public class OrderCreationService
     /// </summary>
     private void DebugOrder(IOrder order)
 	{
-		DalrarelLogger.Info($"Данные для фискального чека по заказу {order.Number} ({order.Id}): "+order.TryGetOrderExternalDataByKey("fiscalData"));
+		DalrarelLogger.Info($"Данные для фискального чека по заказу {order.Number} ({order.Id}): "+order.TryGetOrderExternalDataByKey(SplitOrderHelper.FISCAL_DATA));
 	}
 	private OrderResult Convert(IOrder order)
 	{
@@ -245,7 +245,7 @@ public class OrderCreationService
             OrderStatus = order.Status.ToString(),
             ResultSum = order.ResultSum,
             TableNumber = ExtractTable(order),
-            CloseTime = DateTimeConvertHelper.toString("yyyy.MM.dd HH:mm:ss", order.CloseTime),
+            CloseTime = DateTimeConvertHelper.toString(Consts.TMST_FORMAT, order.CloseTime),
             WaiterId = ExtractWaiterId(new List<IOrder> { order }),
             Waiter = ExtractWaiterName(new List<IOrder> { order })
         };
