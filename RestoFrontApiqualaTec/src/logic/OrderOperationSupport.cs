@@ -171,7 +171,7 @@ namespace Resto.Front.Api.qualaTec.logic
 			AddModifiersData(orderNumber, guestDishes, productItem.AssignedModifiers, productItem.Guest.Id, productItem.Id);
 		}
 
-		static void AddModifiersData(int orderNumber, Dictionary<Guid, List<Dish>> guest_Dishes, IReadOnlyList<IOrderModifierItem> assignedModifiers, Guid guestGuid, Guid linkedTo) {
+		static void AddModifiersData(int orderNumber, Dictionary<Guid, List<Dish>> guestDishes, IReadOnlyList<IOrderModifierItem> assignedModifiers, Guid guestGuid, Guid linkedTo) {
 			if ((assignedModifiers != null) && (assignedModifiers.Count > 0)) {
 				foreach (IOrderModifierItem modifierItem in assignedModifiers) {
 					DalrarelLogger.Info("modifier data: " + modifierItem.Product.Name + ", " + modifierItem.ResultSum + ", " + modifierItem.Amount);
@@ -188,7 +188,7 @@ namespace Resto.Front.Api.qualaTec.logic
 					};
 					DishCategoryHelper.FillDishCategory(dish, modifierItem.Product);
 					DishCategoryHelper.FillDishTaxCategory(dish, modifierItem.Product);
-					guest_Dishes.FirstOrDefault(x => x.Key == guestGuid).Value.Add(dish);
+					guestDishes.FirstOrDefault(x => x.Key == guestGuid).Value.Add(dish);
 				}
 			}
 		}

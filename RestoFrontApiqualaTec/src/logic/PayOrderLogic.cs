@@ -444,8 +444,8 @@ namespace Resto.Front.Api.qualaTec.logic
                         CheckAlienPay(order);
                     }
 
-                    IOrder item = PluginContext.Operations.GetOrderById(new Guid(billId));
-                    CheckAlienPay(item);
+                    IOrder rootOrder = PluginContext.Operations.GetOrderById(new Guid(billId));
+                    CheckAlienPay(rootOrder);
                     var splitedOrders = CheckAndSplit(billId, childUids, cardPaymentItemAdditionalData);//сплит и привязка
                     foreach (var splitedOrder in splitedOrders)
                     {
@@ -636,9 +636,9 @@ namespace Resto.Front.Api.qualaTec.logic
             if (childUids.Count > 0)
             {
                 DalrarelLogger.Info("childUids.Count>0");
-                foreach (var currentAdditionalData in childByAdditionalData)
+                foreach (var childOrder in childByAdditionalData)
                 {
-                    var childUid = currentAdditionalData.Id.ToString();
+                    var childUid = childOrder.Id.ToString();
                     if (childUids.Contains(childUid))
                     {
                         DalrarelLogger.Info("found childUid in childByAdditionalData");
@@ -952,8 +952,8 @@ namespace Resto.Front.Api.qualaTec.logic
             var ordersByRootId = dbManager.getOrdersByRootId(billId);
             DalrarelLogger.Info("db: ordersByRootId: " + CollectionUtils<string>.makeStringFromListElements(ordersByRootId.ConvertAll(input => input.getGuid()), ","));
 
-            var numbers = CollectionUtils<int>.isEmpty(orderNumbers) ? new List<OrderData>() : dbManager.getOrdersByNumbers(orderNumbers);
-            DalrarelLogger.Info("db: ordersByNumbers: " + CollectionUtils<string>.makeStringFromListElements(numbers.ConvertAll(input => input.getGuid()), ","));
+            var ordersByNumbers = CollectionUtils<int>.isEmpty(orderNumbers) ? new List<OrderData>() : dbManager.getOrdersByNumbers(orderNumbers);
+            DalrarelLogger.Info("db: ordersByNumbers: " + CollectionUtils<string>.makeStringFromListElements(ordersByNumbers.ConvertAll(input => input.getGuid()), ","));
 
             var orders = new Dictionary<int, string>();
             if (!CollectionUtils<OrderData>.isEmpty(ordersByRootId))
@@ -965,9 +965,9 @@ namespace Resto.Front.Api.qualaTec.logic
                 }
             }
 
-            if (!CollectionUtils<OrderData>.isEmpty(numbers))
+            if (!CollectionUtils<OrderData>.isEmpty(ordersByNumbers))
             {
-                foreach (var dbOrderData in numbers)
+                foreach (var dbOrderData in ordersByNumbers)
                 {
                     if (!billId.Equals(dbOrderData.getRootGuid()))
                     {

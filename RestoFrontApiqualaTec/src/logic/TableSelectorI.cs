@@ -5,5 +5,5 @@ namespace Resto.Front.Api.qualaTec.logic
     /// <summary>
     /// Predicate that decides whether a table is chosen.
     /// </summary>
-    public delegate bool TableSelectorI<ITable>(ITable obj);
+    public delegate bool TableSelectorI<TTable>(TTable table);
 }

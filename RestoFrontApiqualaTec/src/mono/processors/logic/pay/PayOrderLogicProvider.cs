@@ -68,9 +68,9 @@ namespace Resto.Front.Api.qualaTec.mono.processors.logic.pay
 				throw new PayException(SubStatuses.ORDER_NOT_FOUND);
         }
 
-        internal PayOrderInfo payBills(string rId, string billId, decimal? sum, List<int> origOrderNumbers, FiscalDataRow[] payerInfo)
+        internal PayOrderInfo payBills(string rId, string billId, decimal? sum, List<int> origOrderNumbers, FiscalDataRow[] fiscalData)
         {
-            return selectPayOrderLogicWithLog(billId).payBills(rId, billId, sum, origOrderNumbers, payerInfo);
+            return selectPayOrderLogicWithLog(billId).payBills(rId, billId, sum, origOrderNumbers, fiscalData);
         }
     }
 }
