@@ -63,15 +63,15 @@ namespace Resto.Front.Api.qualaTec.mono.processors.input.payloads
         {
             var editSession = PluginContext.Operations.CreateEditSession();
             var credentials = PluginContext.Operations.GetCredentials();
-            var itemSt = editSession.CreateOrder(null, null);
-            editSession.ChangeOrderOriginName(dto.OrderName, itemSt);
+            var orderStub = editSession.CreateOrder(null, null);
+            editSession.ChangeOrderOriginName(dto.OrderName, orderStub);
             // TableId must be a Guid string, otherwise the Guid constructor throws
             // FormatException.
             var table = PluginContext.Operations.GetTableById(new Guid(dto.TableId));
-            editSession.ChangeOrderTables(itemSt, new List<ITable> {table});
-            var guestItem = editSession.AddOrderGuest(dto.ClientName, itemSt);
+            editSession.ChangeOrderTables(orderStub, new List<ITable> {table});
+            var guestItem = editSession.AddOrderGuest(dto.ClientName, orderStub);
             var submittedEntityCollection = PluginContext.Operations.SubmitChanges(credentials, editSession);
-            var order = submittedEntityCollection.Get(itemSt);
+            var order = submittedEntityCollection.Get(orderStub);
             var orderId = order.Id;
 
             // Passing false here selects the payment type for non-delivery orders; CreateDelivery

@@ -9,11 +9,11 @@ namespace Resto.Front.Api.qualaTec.mono.processors.logic.handlers
     /// </summary>
     internal class CheckProductsRestrictionsHandler : ICommandHandler
     {
-        private readonly ProductCheckerService orderCreationLogic;
+        private readonly ProductCheckerService productCheckerService;
 
-        public CheckProductsRestrictionsHandler(ProductCheckerService orderCreationLogic)
+        public CheckProductsRestrictionsHandler(ProductCheckerService productCheckerService)
         {
-            this.orderCreationLogic = orderCreationLogic;
+            this.productCheckerService = productCheckerService;
         }
 
         public string GetCommandType()
@@ -30,7 +30,7 @@ namespace Resto.Front.Api.qualaTec.mono.processors.logic.handlers
         {
             // Direct cast: a payload of another type throws InvalidCastException.
             CheckProductsRestrictionsPayload p = (CheckProductsRestrictionsPayload)payload;
-            return orderCreationLogic.CheckRestrictions(p);
+            return productCheckerService.CheckRestrictions(p);
         }
     }
 }

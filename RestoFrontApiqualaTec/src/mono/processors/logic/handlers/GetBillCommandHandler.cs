@@ -33,14 +33,14 @@ namespace Resto.Front.Api.qualaTec.mono.processors.logic.handlers
             GetBillPayload getBillPayload = (GetBillPayload) payload;
             // The log prefix is built once so the start and finish lines of one request can be
             // matched by rId.
-            string PerformCommonInfo = "getBillInfo {rId: " + getBillPayload.RequestId + ", "
+            string logContext = "getBillInfo {rId: " + getBillPayload.RequestId + ", "
                                        + $"tableNumber: {getBillPayload.TableNumber}, "
                                        + $"tableId: {getBillPayload.TableId}, "
                                        + $"orderNumber: {getBillPayload.OrderNumber}, "
                                        + $"billId: {getBillPayload.BillId}" + "}";
             try
             {
-                DalrarelLogger.Info(PerformCommonInfo + " start...");
+                DalrarelLogger.Info(logContext + " start...");
                 OperationInfoI operationInfoI = null;
                 try
                 {
@@ -62,12 +62,12 @@ namespace Resto.Front.Api.qualaTec.mono.processors.logic.handlers
                 }
 
                 DalrarelLogger.Info(
-                    $"... {PerformCommonInfo} finish with answer: {operationInfoI}");
+                    $"... {logContext} finish with answer: {operationInfoI}");
                 return operationInfoI;
             }
             catch (Exception exc)
             {
-                DalrarelLogger.Error("... " + PerformCommonInfo + " finish with exception: ", exc);
+                DalrarelLogger.Error("... " + logContext + " finish with exception: ", exc);
                 // Any other exception is logged and rethrown; "throw exc" resets the stack trace
                 // to this line.
                 throw exc;

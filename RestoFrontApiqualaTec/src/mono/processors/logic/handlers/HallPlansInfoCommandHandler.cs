@@ -27,10 +27,10 @@ namespace Resto.Front.Api.qualaTec.mono.processors.logic.handlers
             try
             {
                 DalrarelLogger.Info(hallplansInfo + " start...");
-                OperationInfoI @operator = GetHallplansInfo(payload.RequestId);
+                OperationInfoI operationInfoI = GetHallplansInfo(payload.RequestId);
                 DalrarelLogger.Info(
-                    "... " + hallplansInfo + " finish with answer: " + @operator);
-                return @operator;
+                    "... " + hallplansInfo + " finish with answer: " + operationInfoI);
+                return operationInfoI;
             }
             catch (Exception e)
             {

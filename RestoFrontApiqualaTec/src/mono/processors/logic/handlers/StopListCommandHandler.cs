@@ -27,10 +27,10 @@ namespace Resto.Front.Api.qualaTec.mono.processors.logic.handlers
             try
             {
                 DalrarelLogger.Info("performStopList {rId: " + payload.RequestId + "} start...");
-                StopListResponse getStopList = this.getStopList(payload.RequestId);
+                StopListResponse stopListResponse = this.getStopList(payload.RequestId);
                 DalrarelLogger.Info(
-                    "... performStopList {rId: " + payload.RequestId + "} finish with answer: " + getStopList);
-                return getStopList;
+                    "... performStopList {rId: " + payload.RequestId + "} finish with answer: " + stopListResponse);
+                return stopListResponse;
             }
             catch (Exception e)
             {

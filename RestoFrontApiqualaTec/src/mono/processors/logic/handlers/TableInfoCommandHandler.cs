@@ -25,18 +25,18 @@ namespace Resto.Front.Api.qualaTec.mono.processors.logic.handlers
 
         public object HandleCommand(BasePayload payload)
         {
-            string perfomrCommonInfo = "performGetTablesInfo {rId: " + payload.RequestId + "}";
+            string logContext = "performGetTablesInfo {rId: " + payload.RequestId + "}";
             try
             {
-                DalrarelLogger.Info(perfomrCommonInfo + " start...");
+                DalrarelLogger.Info(logContext + " start...");
                 OperationInfoI operationInfoI = new TableResponse(payload.RequestId, GetTables());
                 DalrarelLogger.Info(
-                    "... " + perfomrCommonInfo + " finish with answer: " + operationInfoI);
+                    "... " + logContext + " finish with answer: " + operationInfoI);
                 return operationInfoI;
             }
             catch (Exception e)
             {
-                DalrarelLogger.Error("... " + perfomrCommonInfo + " finish with exception: ", e);
+                DalrarelLogger.Error("... " + logContext + " finish with exception: ", e);
                 throw e;
             }
         }
@@ -50,33 +50,33 @@ namespace Resto.Front.Api.qualaTec.mono.processors.logic.handlers
             List<TableInfo> tableInfoList = new List<TableInfo>();
             // Sections are filtered by the host terminal group, the same rule used for hall plans,
             // so each table's HallplanId matches a returned hall.
-            foreach (IRestaurantSection srcSectionI in PluginContext.Operations.GetRestaurantSections().Where(s =>
+            foreach (IRestaurantSection section in PluginContext.Operations.GetRestaurantSections().Where(s =>
                          hostTerminalGroup.Id.Equals(s.TerminalsGroup.Id)))
             {
-                if (!CollectionUtils<ITable>.isEmpty(srcSectionI.Tables))
+                if (!CollectionUtils<ITable>.isEmpty(section.Tables))
                 {
-                    foreach (ITable srcTableI in srcSectionI.Tables)
+                    foreach (ITable table in section.Tables)
                     {
                         // Every table in a matching section is logged, including the ones left out
                         // below.
-                        DalrarelLogger.Info($"table id:{srcTableI.Id}; #: {srcTableI.Number}; name: {srcTableI.Name}; " +
-                                        $"active: {srcTableI.IsActive}; capacity: {srcTableI.SeatingCapacity}; " +
-                                        $"hall: " + srcTableI?.RestaurantSection?.Name);
+                        DalrarelLogger.Info($"table id:{table.Id}; #: {table.Number}; name: {table.Name}; " +
+                                        $"active: {table.IsActive}; capacity: {table.SeatingCapacity}; " +
+                                        $"hall: " + table?.RestaurantSection?.Name);
 
                         // A table in a host section that is not among this terminal's tables is
                         // only logged, never returned.
-                        if (tablesFromConnectedTerminal.Contains(srcTableI.Id))
+                        if (tablesFromConnectedTerminal.Contains(table.Id))
                         {
                             tableInfoList.Add(new TableInfo
                             {
-                                Id = srcTableI.Id.ToString(),
-                                Number = srcTableI.Number,
-                                HallplanId = srcSectionI.Id.ToString()
+                                Id = table.Id.ToString(),
+                                Number = table.Number,
+                                HallplanId = section.Id.ToString()
                             });
                         }
                         else
                         {
-                            DalrarelLogger.Info("getTablesInfo ===>>> Can't fund table with guid: " + srcTableI.Id.ToString());
+                            DalrarelLogger.Info("getTablesInfo ===>>> Can't fund table with guid: " + table.Id.ToString());
                         }
                     }
                 }

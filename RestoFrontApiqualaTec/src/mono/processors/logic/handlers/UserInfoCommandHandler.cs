@@ -29,19 +29,19 @@ namespace Resto.Front.Api.qualaTec.mono.processors.logic.handlers
         public object HandleCommand(BasePayload payload)
         {
             // The log prefix carries the rId so the start and finish lines can be matched.
-            string getGetUsersInfoRailsCommandString =
+            string logContext =
                 "performGetUsersInfo {rId: " + payload.RequestId + "}";
             try
             {
-                DalrarelLogger.Info(getGetUsersInfoRailsCommandString + " start...");
+                DalrarelLogger.Info(logContext + " start...");
                 OperationInfoI operationInfoI = usersInfoLogic.GetUsersInfo(payload.RequestId);
                 DalrarelLogger.Info(
-                    "... " + getGetUsersInfoRailsCommandString + " finish with answer: " + operationInfoI);
+                    "... " + logContext + " finish with answer: " + operationInfoI);
                 return operationInfoI;
             }
             catch (Exception e)
             {
-                DalrarelLogger.Error("... " + getGetUsersInfoRailsCommandString + " finish with exception: ", e);
+                DalrarelLogger.Error("... " + logContext + " finish with exception: ", e);
                 // Failures are logged and rethrown.
                 throw e;
             }

@@ -45,7 +45,7 @@ namespace Resto.Front.Api.qualaTec.mono.processors.logic.order {
 
         public bool IsOrderCachingEnabled() {
             // A missing or unparsable setting counts as disabled.
-            return Boolean.TryParse(propertyHolder.GetSettingByKey(OrdersCacheSetting), out var bool2Result) && bool2Result;
+            return Boolean.TryParse(propertyHolder.GetSettingByKey(OrdersCacheSetting), out var enabled) && enabled;
         }
 
         public OrderCacheResponse GetOrderCacheResponse() {

@@ -126,9 +126,9 @@ public class OrderCreationService
 			// printed again.
 			SearchOrders(dto.OriginName, dto.ExternalId).Where((IOrder o) => o.Status == OrderStatus.New).ToList().ForEach(Print);
         }
-		catch (Exception ex2)
+		catch (Exception ex)
 		{
-			return ConvertException(dto.OriginName, dto.ExternalId, ex2, CreationStage.CREATED);
+			return ConvertException(dto.OriginName, dto.ExternalId, ex, CreationStage.CREATED);
 		}
 
 
@@ -148,9 +148,9 @@ public class OrderCreationService
                 PayOrderInfo res = payOrderLogic.payBill(dto.RequestId, rootOrderInfo.OrderId.ToString(), rootOrderInfo.ResultSum, dto.FiscalData);
             }
 		}
-		catch (Exception ex3)
+		catch (Exception ex)
 		{
-			return ConvertException(dto.OriginName, dto.ExternalId, ex3, CreationStage.PRINTED);
+			return ConvertException(dto.OriginName, dto.ExternalId, ex, CreationStage.PRINTED);
 		}
 
 		return PrepareSuccess(dto.OriginName, dto.ExternalId);
@@ -219,14 +219,14 @@ public class OrderCreationService
 
 	private string ExtractWaiterId(IReadOnlyList<IOrder> orders)
 	{
-		IUser w = ExtractWaiter(orders);
-        return w?.Id.ToString();
+		IUser waiter = ExtractWaiter(orders);
+        return waiter?.Id.ToString();
     }
 
 	private string ExtractWaiterName(IReadOnlyList<IOrder> orders)
 	{
-		IUser w = ExtractWaiter(orders);
-        return w?.Name;
+		IUser waiter = ExtractWaiter(orders);
+        return waiter?.Name;
     }
     /// <summary>
     /// Logs the fiscal data stored on the order under the "fiscalData" key before the success
@@ -364,8 +364,8 @@ var orders = SearchOrders(originName, externalId);
 
         if (dto.WaiterId != null && dto.WaiterId.HasValue)
         {
-            IUser w = operations.GetUserById(dto.WaiterId.Value);
-			editSession.ChangeOrderWaiter(newOrder, w);
+            IUser waiter = operations.GetUserById(dto.WaiterId.Value);
+			editSession.ChangeOrderWaiter(newOrder, waiter);
         }
 
         // All items are attached to this one guest.
@@ -404,11 +404,11 @@ var orders = SearchOrders(originName, externalId);
                             groupToAdd = groups.Any() ? groups.First() : null;
                         }
 
-						var modif = operations.GetProductById(modifier.Id);
+						var modifierProduct = operations.GetProductById(modifier.Id);
 
-						DalrarelLogger.Info($"Добавляем модификатор " + modif.Name + ", группа " + (groupToAdd == null ? "no" : groupToAdd.Name) + ". Добавляем в заказ");
+						DalrarelLogger.Info($"Добавляем модификатор " + modifierProduct.Name + ", группа " + (groupToAdd == null ? "no" : groupToAdd.Name) + ". Добавляем в заказ");
 
-					    editSession.AddOrderModifierItem(modifier.Quantity, modif, groupToAdd, newOrder, productItem);
+					    editSession.AddOrderModifierItem(modifier.Quantity, modifierProduct, groupToAdd, newOrder, productItem);
 					}
 
 				}

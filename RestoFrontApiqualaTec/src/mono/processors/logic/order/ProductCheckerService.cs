@@ -82,8 +82,8 @@ namespace Resto.Front.Api.qualaTec.mono.processors.logic.order
 
         private void AddToProductMap(Guid id, decimal quantity, Dictionary<Guid, decimal> products, decimal multiplier) {
             if (products.ContainsKey(id)) {
-                products.TryGetValue(id, out var fQuantity);
-                products[id] = fQuantity + quantity * multiplier;
+                products.TryGetValue(id, out var currentQuantity);
+                products[id] = currentQuantity + quantity * multiplier;
             }
             else {
                 products.Add(id, quantity * multiplier);

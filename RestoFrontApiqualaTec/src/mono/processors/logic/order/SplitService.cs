@@ -108,11 +108,11 @@ namespace Resto.Front.Api.qualaTec.mono.processors.logic.order {
 		/// the order and items that are neither product nor compound are skipped here. The returned
 		/// list always stays empty.
 		/// </summary>
-		private List<IOrderCookingItem> SplitPositions(IOrder order, List<PositionForMoving> Positions) {
+		private List<IOrderCookingItem> SplitPositions(IOrder order, List<PositionForMoving> positions) {
 			Dictionary<string, IOrderRootItem> orderItems = GetOrderItemsMap(order);
 			List<IOrderCookingItem> items = new List<IOrderCookingItem>();
 			IEditSession editSession = operations.CreateEditSession();
-			foreach (PositionForMoving item in Positions) {
+			foreach (PositionForMoving item in positions) {
 				if (orderItems.ContainsKey(item.Id)) {
 					orderItems.TryGetValue(item.Id, out IOrderRootItem orderItem);
 					IOrderProductItem orderProdItem = orderItem as IOrderProductItem;
