@@ -119,16 +119,16 @@ namespace Resto.Front.Api.qualaTec
                 DalrarelLogger.Info("hp.perform: catch webException...");
                 if (webException.Response != null)
                 {
-                    using (var responseStream = (HttpWebResponse)webException.Response)
+                    using (var errorResponse = (HttpWebResponse)webException.Response)
                     {
                         try
                         {
-                            using (var streamReader = new StreamReader(responseStream.GetResponseStream()))
+                            using (var streamReader = new StreamReader(errorResponse.GetResponseStream()))
                             {
                                 try
                                 {
                                     var result = streamReader.ReadToEnd();
-                                    DalrarelLogger.Error("Send message problems, code: " + responseStream.StatusCode + ", detail: " + result);
+                                    DalrarelLogger.Error("Send message problems, code: " + errorResponse.StatusCode + ", detail: " + result);
                                     throw new SendMessageException(result);
                                 }
                                 finally
@@ -142,8 +142,8 @@ namespace Resto.Front.Api.qualaTec
                         }
                         finally
                         {
-                            if (responseStream != null)
-                                responseStream.Close();
+                            if (errorResponse != null)
+                                errorResponse.Close();
                         }
                     }
                 }

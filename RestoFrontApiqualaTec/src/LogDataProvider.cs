@@ -51,11 +51,11 @@ namespace Resto.Front.Api.qualaTec
                 return new byte[0];
             }
             
-            String logFileName = Path.Combine(pathToLogs, logsData + GZIP_LOGS_PATTERN);
-            FileInfo file = new FileInfo(logFileName);
+            String archiveFileName = Path.Combine(pathToLogs, logsData + GZIP_LOGS_PATTERN);
+            FileInfo file = new FileInfo(archiveFileName);
             if (file.Exists)
             {
-                return File.ReadAllBytes(logFileName);
+                return File.ReadAllBytes(archiveFileName);
             }
 
             return new byte[0];

@@ -114,13 +114,13 @@ namespace Resto.Front.Api.qualaTec
         /// Copies data from the applied discount, from its discount item, and from the discount
         /// type. Sum is the amount applied to this order, not a property of the type.
         /// </summary>
-        public DiscountDto(IAppliedDiscountItem ad)
+        public DiscountDto(IAppliedDiscountItem appliedDiscount)
         {
-            var discountItem = ad.Discount;
+            var discountItem = appliedDiscount.Discount;
             var discountType = discountItem.DiscountType;
             Id = discountType.Id.ToString();
             Name = discountType.Name;
-            Sum = ad.DiscountSum;
+            Sum = appliedDiscount.DiscountSum;
             IsSelectivelyApplied = discountItem.IsSelectivelyApplied;
             CanApplySelectively = discountType.CanApplySelectively; 
             CanApplyManually = discountType.CanApplyManually;
@@ -128,7 +128,7 @@ namespace Resto.Front.Api.qualaTec
             IsAutomatic = discountType.IsAutomatic;
             CanApplyByCardNumber = discountType.CanApplyByCardNumber;
             // Shows how the total sum splits across order items, keyed by item ID.
-            DiscountSumByOrderItemId = ad.DiscountSumByOrderItemId;
+            DiscountSumByOrderItemId = appliedDiscount.DiscountSumByOrderItemId;
         }
 
         [JsonProperty("id")]

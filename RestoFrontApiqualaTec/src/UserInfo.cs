@@ -21,10 +21,10 @@ namespace Resto.Front.Api.qualaTec
         /// </summary>
         public OperationInfoI GetUsersInfo(string rId)
         {
-            var settings = propertyHolder.GetSettingByKey("all_employees");
+            var allEmployeesSetting = propertyHolder.GetSettingByKey("all_employees");
             // Any other value, including "True" or a missing setting, selects the filtered list.
-            var allEmployees = settings != null && "true".Equals(settings);
-            DalrarelLogger.Info(string.Format("all_employees ==> {0}; settings.all_employees ==> {1}", allEmployees, settings));
+            var allEmployees = allEmployeesSetting != null && "true".Equals(allEmployeesSetting);
+            DalrarelLogger.Info(string.Format("all_employees ==> {0}; settings.all_employees ==> {1}", allEmployees, allEmployeesSetting));
 
             IEnumerable<IUser> users = PluginContext.Operations.GetUsers();
             users = allEmployees

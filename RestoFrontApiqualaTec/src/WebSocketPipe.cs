@@ -19,7 +19,7 @@ namespace Resto.Front.Api.qualaTec
         private readonly string user;
         private readonly string password;
         private readonly string clientVersion;
-        private readonly SocketRequestsHandler responseObserver;
+        private readonly SocketRequestsHandler requestsHandler;
         private volatile WebSocket socket;
         private volatile Boolean readyToSend = false;
         private readonly Thread socketMonitorThread;
@@ -38,7 +38,7 @@ namespace Resto.Front.Api.qualaTec
         {
 
             this.uri = uri;
-            this.responseObserver = commandHandler;
+            this.requestsHandler = commandHandler;
             this.user = user;
             this.password = password;
             this.clientVersion = clientVersion;
@@ -202,7 +202,7 @@ namespace Resto.Front.Api.qualaTec
                     DiagnosticPluginHelper.GetInstance().setHasConnectToServer(readyToSend);
                     return;
                 }
-                ThreadPool.QueueUserWorkItem(_ => responseObserver.Handle(e));
+                ThreadPool.QueueUserWorkItem(_ => requestsHandler.Handle(e));
             };
         }
 

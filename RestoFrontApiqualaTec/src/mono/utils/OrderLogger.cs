@@ -29,8 +29,8 @@ namespace Resto.Front.Api.qualaTec.mono.utils
         {
             String resultString = ObjectDumper.Dump(order, OPTIONS);
             // Without any newline the dump is returned unchanged and tables are omitted.
-            var lastIndexOf = resultString.LastIndexOf('\n');
-            if (lastIndexOf == -1) {
+            var lastNewLineIndex = resultString.LastIndexOf('\n');
+            if (lastNewLineIndex == -1) {
                 return resultString;
             }
             String tablesString = ObjectDumper.Dump(order.Tables, TABLES_OPTIONS);
@@ -42,7 +42,7 @@ namespace Resto.Front.Api.qualaTec.mono.utils
             }
             // Cuts the order dump one character before its last newline, dropping the carriage
             // return or closing text there, then appends the tables.
-            return resultString.Substring(0, lastIndexOf - 1)
+            return resultString.Substring(0, lastNewLineIndex - 1)
                 +", Tables="
                 + tablesString;
         }

@@ -40,9 +40,9 @@ namespace Resto.Front.Api.qualaTec.mono.net.https
                 // A null body is sent as the empty object "{}" rather than "null".
                 var bodyJson = JsonConvert.SerializeObject(body ?? EmptyBody);
                 byte[] bytedata = Encoding.UTF8.GetBytes(bodyJson);
-                using (var csRequest = request.GetRequestStream())
+                using (var requestStream = request.GetRequestStream())
                 {
-                    csRequest.Write(bytedata, 0, bytedata.Length);
+                    requestStream.Write(bytedata, 0, bytedata.Length);
                 }
 
                 // Only header names are logged, so header values stay out of the log.
@@ -57,9 +57,9 @@ namespace Resto.Front.Api.qualaTec.mono.net.https
             using (var response = (HttpWebResponse) request.GetResponse())
             // A missing response stream is read as empty. DeserializeObject then returns
             // default(T) for empty content.
-            using (var dataStreamT = new StreamReader(response.GetResponseStream() ?? Stream.Null))
+            using (var reader = new StreamReader(response.GetResponseStream() ?? Stream.Null))
             {
-                var content = dataStreamT.ReadToEnd();
+                var content = reader.ReadToEnd();
                 DalrarelLogger.Info("Response " + content);
 
                 return JsonConvert.DeserializeObject<T>(content);
