@@ -69,7 +69,7 @@ namespace Resto.Front.Api.qualaTec.mono.processors.input.payloads
             // FormatException.
             var table = PluginContext.Operations.GetTableById(new Guid(dto.TableId));
             editSession.ChangeOrderTables(orderStub, new List<ITable> {table});
-            var guestItem = editSession.AddOrderGuest(dto.ClientName, orderStub);
+            editSession.AddOrderGuest(dto.ClientName, orderStub);
             var submittedEntityCollection = PluginContext.Operations.SubmitChanges(credentials, editSession);
             var order = submittedEntityCollection.Get(orderStub);
             var orderId = order.Id;
@@ -220,8 +220,7 @@ namespace Resto.Front.Api.qualaTec.mono.processors.input.payloads
                 return streets.Last();
             }
 
-            var street = PluginContext.Operations.CreateStreet(name, PluginContext.Operations.GetCredentials());
-            return street;
+            return PluginContext.Operations.CreateStreet(name, PluginContext.Operations.GetCredentials());
         }
     }
 }

@@ -31,8 +31,7 @@ namespace Resto.Front.Api.qualaTec.mono.processors.logic.fiscal
         private XElement GetTextLine(String name, String value)
         {
             // Each line is an "f0" element holding "name: value".
-            XElement line = new XElement( XName.Get("f0"),name+": "+value);
-            return line;
+            return new XElement( XName.Get("f0"),name+": "+value);
         }
 
         private CashCheque ExtendCheck(Guid orderId)

@@ -100,7 +100,7 @@ namespace Resto.Front.Api.qualaTec.mono.processors.logic.handlers {
                     DalrarelLogger.Info(String.Format("Count in order {0} greater than input count {1} ", 
                         orderItem.Amount, position.Count) 
                         + String.Format("for position {0} {1}. Splitting...", orderItem.Id, orderItem.Product.Name));
-                    INewOrderCookingItemStub stub = editSession.SplitOrderCookingItem(orderItem.Amount - position.Count, order, orderItem);
+                    editSession.SplitOrderCookingItem(orderItem.Amount - position.Count, order, orderItem);
                 }
                 DalrarelLogger.Info(string.Format("add item to discount {0} {1}", orderItem.Id, orderItem.Product.Name));
                 result.Add(orderItem);

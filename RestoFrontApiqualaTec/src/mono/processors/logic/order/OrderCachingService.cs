@@ -50,11 +50,10 @@ namespace Resto.Front.Api.qualaTec.mono.processors.logic.order {
 
         public OrderCacheResponse GetOrderCacheResponse() {
             List<IOrder> activeOrders = PluginContext.Operations.GetOrders(false, false).Where(FilterBillAndNewOrders).ToList();
-            var orderCacheResponse = new OrderCacheResponse {
+            return new OrderCacheResponse {
                 ActualOrders = new HashSet<ShortOrderCacheInfo>(GetActualOrderInfo(activeOrders)),
                 ChangedOrders = GetChangedOrders(activeOrders)
             };
-            return orderCacheResponse;
         }
 
         private bool FilterBillAndNewOrders(IOrder order) {

@@ -96,7 +96,7 @@ public class OrderCreationService
             }
 			try
 			{
-				IOrder rootOrder = CreateOrder(dto);
+				CreateOrder(dto);
 			}
 			catch (Exception ex)
 			{
@@ -145,7 +145,7 @@ public class OrderCreationService
                 DalrarelLogger.Info($"payerInfo =>> {dto.FiscalData}");
                 // The amount paid is the root order's sum when a root guid is stored, otherwise
                 // the first matching order's own ResultSum.
-                PayOrderInfo res = payOrderLogic.payBill(dto.RequestId, rootOrderInfo.OrderId.ToString(), rootOrderInfo.ResultSum, dto.FiscalData);
+                payOrderLogic.payBill(dto.RequestId, rootOrderInfo.OrderId.ToString(), rootOrderInfo.ResultSum, dto.FiscalData);
             }
 		}
 		catch (Exception ex)
@@ -193,8 +193,7 @@ public class OrderCreationService
         // the stored record and only table and waiter come from the live order.
         if (null == rootGuid)
         {
-            IOrder firstOrder = orders.First();
-            return Convert(firstOrder);
+            return Convert(orders.First());
         }
         else
         {
@@ -238,7 +237,7 @@ public class OrderCreationService
 	}
 	private OrderResult Convert(IOrder order)
 	{
-        OrderResult orderResult = new OrderResult
+        return new OrderResult
         {
             OrderId = order.Id,
             OrderNumber = order.Number,
@@ -249,8 +248,6 @@ public class OrderCreationService
             WaiterId = ExtractWaiterId(new List<IOrder> { order }),
             Waiter = ExtractWaiterName(new List<IOrder> { order })
         };
-
-		return orderResult;
     }
 
 
@@ -398,7 +395,7 @@ var orders = SearchOrders(originName, externalId);
                         if (null != modifier.GroupId)
                         {
                             var groups = OperationArgumentExtensions.GetGroupModifiers(product, null)
-                                    .Select((Func<IGroupModifier, IProductGroup>)(g => g.ProductGroup))
+                                    .Select(g => g.ProductGroup)
                                     .Where((IProductGroup g) => g.Id.ToString().Equals(modifier.GroupId));
 
                             groupToAdd = groups.Any() ? groups.First() : null;

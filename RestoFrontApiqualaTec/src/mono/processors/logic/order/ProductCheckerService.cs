@@ -63,9 +63,7 @@ namespace Resto.Front.Api.qualaTec.mono.processors.logic.order
                 }
             }
 
-            Dictionary<IProduct, decimal> productDecimalDictionary = Convert(map);
-
-            return CheckRestrictions(productDecimalDictionary);
+            return CheckRestrictions(Convert(map));
         }
 
         private Dictionary<IProduct, decimal> Convert(Dictionary<Guid, decimal> products) {

@@ -143,7 +143,7 @@ namespace Resto.Front.Api.qualaTec.mono.processors.logic.order {
 			} else if (orderItem.Amount > item.Quantity) {
 				DalrarelLogger.Info("Splitting position " + ConvertToString(orderItem) + ". "
 					+ string.Format("Old quantity = {0}, new quantity {1}", orderItem.Amount, item.Quantity));
-				INewOrderCookingItemStub splittedItem = editSession.SplitOrderCookingItem(orderItem.Amount - item.Quantity, order, orderItem);
+				editSession.SplitOrderCookingItem(orderItem.Amount - item.Quantity, order, orderItem);
 			}
 		}
 
@@ -157,7 +157,7 @@ namespace Resto.Front.Api.qualaTec.mono.processors.logic.order {
 			} else if (orderCompoundItem.Amount > item.Quantity) {
 				DalrarelLogger.Info("Splitting position " + ConvertToString(orderCompoundItem) + ". "
 					+ string.Format("Old quantity = {0}, new quantity {1}", orderCompoundItem.Amount, item.Quantity));
-				INewOrderCookingItemStub splittedItem = editSession.SplitOrderCookingItem(orderCompoundItem.Amount - item.Quantity, order, orderCompoundItem);
+				editSession.SplitOrderCookingItem(orderCompoundItem.Amount - item.Quantity, order, orderCompoundItem);
 			}
 		}
 
