@@ -80,7 +80,7 @@ namespace Resto.Front.Api.qualaTec
 
             // The QR block goes after the footer: title text, the QR code of the link, then the
             // footer text, each centred.
-            BillCheque queuedOrderCheque = new BillCheque
+            return new BillCheque
             {
                 AfterFooter = new XElement("center", new XElement("doc",
                     new XElement("center", new XElement("wrap", beforeQrMessage)),
@@ -88,8 +88,6 @@ namespace Resto.Front.Api.qualaTec
                     new XElement("center", new XElement("wrap", afterQrMessage))
                 ))
             };
-
-            return queuedOrderCheque;
         }
 
         public void Dispose()

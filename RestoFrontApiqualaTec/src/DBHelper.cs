@@ -219,8 +219,7 @@ namespace Resto.Front.Api.qualaTec
                 return null;
             }
 
-            DateTime dateTmst = DateTime.ParseExact(tmst, format, provider);
-            return dateTmst;
+            return DateTime.ParseExact(tmst, format, provider);
         }
     }
 }

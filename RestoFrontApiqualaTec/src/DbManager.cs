@@ -98,8 +98,7 @@ namespace Resto.Front.Api.qualaTec
                                 {
                                     while (rdr.Read())
                                     {
-                                        OrderData orderData = getOrderDataFromRS(rdr);
-                                        result.Add(orderData);
+                                        result.Add(getOrderDataFromRS(rdr));
                                     }
                                 }
 

@@ -173,8 +173,7 @@ namespace Resto.Front.Api.qualaTec
             // The key and the body are both taken as UTF-8 bytes, as the summary above states. The
             // result is always 44 Base64 characters for the 32-byte hash.
             HMACSHA256 hash = new HMACSHA256(StringUtils.toUTF8Array(secretKey));
-            byte[] ret = hash.ComputeHash(postBytes);
-            return Convert.ToBase64String(ret);
+            return Convert.ToBase64String(hash.ComputeHash(postBytes));
         }
     }
 }

@@ -20,13 +20,11 @@ namespace Resto.Front.Api.qualaTec {
 			if (scale == null) return null;
 			    
 			// The default size is converted the same way, and a null default size gives null.
-			var jsScale = new JsProductScale() {
+			return new JsProductScale() {
 				Id = scale.Id.ToString(),
 				Name = scale.Name,
 				DefaultSize = ConvertProductSize(scale.DefaultSize)
 			};
-
-			return jsScale;
 		}
 		
 		/// <summary>
@@ -36,14 +34,12 @@ namespace Resto.Front.Api.qualaTec {
 			if (ps == null) return null;
 			    
 			// The Id is turned into a string to match the string Id of JsProductSize.
-			var jsPs = new JsProductSize() {
+			return new JsProductSize() {
 				Id = ps.Id.ToString(),
 				KitchenName = ps.KitchenName,
 				Name = ps.Name,
 				MenuIndex = ps.MenuIndex
 			};
-
-			return jsPs;
 		}
 	}
 }

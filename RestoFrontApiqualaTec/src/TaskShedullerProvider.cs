@@ -41,9 +41,7 @@ namespace Resto.Front.Api.qualaTec
 
         public static Task getTask(string taskName)
         {
-            var task = findTaskInFolder(TaskService.Instance.RootFolder, taskName);
-
-            return task;
+            return findTaskInFolder(TaskService.Instance.RootFolder, taskName);
         }
 
         /// <summary>

@@ -104,8 +104,7 @@ namespace Resto.Front.Api.qualaTec.mono.utils
 
         public static void PrintDumpInfo(string message, object obj)
         {
-            string dumpInfo = ObjectDumper.Dump(obj, DumpStyle.CSharp);
-            Info(message + " " + dumpInfo);
+            Info(message + " " + ObjectDumper.Dump(obj, DumpStyle.CSharp));
         }
     }
 }
