@@ -44,7 +44,7 @@ namespace Resto.Front.Api.qualaTec.mono.processors.logic.handlers {
             if (p.Positions.Where(px => px.Count <= 0).Any()) {
                 throw new DalrarelLogicException(ErrorCode.ILLEGAL_ARGUMENT, "There is positions with 0 count");
             }
-            IDiscountType discountType = FindDicount();
+            IDiscountType discountType = FindDiscount();
             IOrder order = ops.GetOrderById(p.OrderId);
             DalrarelLogger.Info(string.Format("Order status {0}", order.Status));
             // A bill is cancelled so the order can be edited again; the reloaded order must then
@@ -108,7 +108,7 @@ namespace Resto.Front.Api.qualaTec.mono.processors.logic.handlers {
             return result;
         }
 
-        private IDiscountType FindDicount() {
+        private IDiscountType FindDiscount() {
             // Matched by exact, case-sensitive name; the discount type must exist in the terminal
             // setup.
             string discountName = "DALRAREL Gift";

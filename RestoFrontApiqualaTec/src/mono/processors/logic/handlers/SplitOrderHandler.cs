@@ -10,11 +10,11 @@ namespace Resto.Front.Api.qualaTec.mono.processors.logic.handlers
     /// </summary>
     public class SplitOrderHandler :ICommandHandler
     {
-        private readonly SplitService slpitService;
+        private readonly SplitService splitService;
 
-        public SplitOrderHandler(SplitService slpitService)
+        public SplitOrderHandler(SplitService splitService)
         {
-            this.slpitService = slpitService;
+            this.splitService = splitService;
         }
 
         public string GetCommandType()
@@ -31,7 +31,7 @@ namespace Resto.Front.Api.qualaTec.mono.processors.logic.handlers
         {
             SplitOrderPayload splitOrderPayload = (SplitOrderPayload)payload;
             // The service's result is returned as the response as it is.
-            return slpitService.SplitOrder(splitOrderPayload);
+            return splitService.SplitOrder(splitOrderPayload);
         }
     }
 }

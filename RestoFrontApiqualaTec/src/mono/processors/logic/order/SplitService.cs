@@ -168,9 +168,9 @@ namespace Resto.Front.Api.qualaTec.mono.processors.logic.order {
 		private string ConvertToString(IOrderCompoundItem item) {
 			string sizeName = item.Size?.Name;
 			sizeName = sizeName == null ? "" : " " + sizeName;
-			string secondaryComponenet = item.SecondaryComponent?.Product?.Name;
-			secondaryComponenet = secondaryComponenet == null ? "" : "/" + secondaryComponenet;
-			return string.Format("{0} - {1}{2} ", item.Id, item.Template.Name, sizeName) + item.PrimaryComponent.Product.Name + secondaryComponenet;
+			string secondaryComponent = item.SecondaryComponent?.Product?.Name;
+			secondaryComponent = secondaryComponent == null ? "" : "/" + secondaryComponent;
+			return string.Format("{0} - {1}{2} ", item.Id, item.Template.Name, sizeName) + item.PrimaryComponent.Product.Name + secondaryComponent;
 		}
 
 		private string ConvertToString(IOrderProductItem item) {
