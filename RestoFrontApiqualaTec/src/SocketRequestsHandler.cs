@@ -84,7 +84,7 @@ namespace Resto.Front.Api.qualaTec
             {
                 if (handler == null)
                 {
-                    throw new Exception("Unknown operation: " + parsedPayload.Operation, null);
+                    throw new Exception("Unknown operation: " + parsedPayload.Operation);
                 }
                 parsedPayload = (BasePayload)JsonConvert.DeserializeObject(message.Data, handler.GetPayloadType());
                 result = handler.HandleCommand(parsedPayload);
@@ -124,7 +124,7 @@ namespace Resto.Front.Api.qualaTec
                 if (callbackType.Equals(HTTP_REQUEST))
                 {
                     var baseUrl = monoConnector.GetMonoUrl();
-                    var path = "/callback/" + ConvertOpertionToEndpointSuffix(parsedPayload.Operation);
+                    var path = "/callback/" + ConvertOperationToEndpointSuffix(parsedPayload.Operation);
                     var callbackUri = parsedPayload?.Metadata?.CallbackUri;
                     var callbackPath = parsedPayload?.Metadata?.CallbackPath;
                     DalrarelLogger.Info($"baseUrl => {baseUrl}, path => {path}, callbackUri => {callbackUri}, callbackPath => {callbackPath}");
@@ -143,7 +143,7 @@ namespace Resto.Front.Api.qualaTec
             }
         }
 
-        private string ConvertOpertionToEndpointSuffix(string operation)
+        private string ConvertOperationToEndpointSuffix(string operation)
         {
             if (operation.Equals("system::getLogs"))
             {
