@@ -130,7 +130,7 @@ namespace Resto.Front.Api.qualaTec.logic
 
             var sb = new StringBuilder();//используются только для error-кейса
 
-            var orders = new List<IOrder>(childOrders!.Count);
+            var orders = new List<IOrder>(childOrders.Count);
             var childOrders4Resolve = new List<IOrder>();
             var deletedChildOrders = new List<IOrder>();
             foreach (var childOrder in childOrders)
@@ -156,9 +156,9 @@ namespace Resto.Front.Api.qualaTec.logic
             if (deletedChildOrders.Count > 0)
             {
                 var deletedNumbersBuilder = new StringBuilder();
-                foreach (var deletedChidOrder in deletedChildOrders)
+                foreach (var deletedChildOrder in deletedChildOrders)
                 {
-                    deletedNumbersBuilder.Append(deletedChidOrder.Number).Append(",");
+                    deletedNumbersBuilder.Append(deletedChildOrder.Number).Append(",");
                 }
 
                 throw new PayException(SubStatuses.PAY_ERROR, $"Необходим рукопашный разбор ситуации! Присутсвуют удаленные подзаказы [{deletedNumbersBuilder}]");
@@ -268,7 +268,7 @@ namespace Resto.Front.Api.qualaTec.logic
                 case OrderStatus.Bill:
                 case OrderStatus.New:
 
-                    DalrarelLogger.Info($"process order with status Bill or New");
+                    DalrarelLogger.Info("process order with status Bill or New");
                     DalrarelLogger.Info($"Request sum is: {sum}, order.ResultSum is: {orderInfo.ResultSum}");
 
                     // The request sum must equal the order's ResultSum exactly. Any difference,
