@@ -107,7 +107,7 @@ namespace Resto.Front.Api.qualaTec
                 return false;
             }
 
-            if (propertyValue is bool || propertyValue is Boolean)
+            if (propertyValue is bool)
             {
                 return (bool) propertyValue;
             }

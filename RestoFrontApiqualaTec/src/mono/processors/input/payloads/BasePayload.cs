@@ -20,7 +20,7 @@ namespace Resto.Front.Api.qualaTec.mono.processors.input.payloads
     }
 
     /// <summary>
-    /// Callback details for the response; the handlers shown do not use them.
+    /// Callback details for the response; SocketRequestsHandler reads them, the command handlers do not.
     /// </summary>
     public class Metadata
     {

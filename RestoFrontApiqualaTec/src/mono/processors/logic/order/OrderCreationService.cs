@@ -359,7 +359,7 @@ var orders = SearchOrders(originName, externalId);
             editSession.ChangeOrderTables(newOrder, new List<ITable> { orderTable });
         }
 
-        if (dto.WaiterId != null && dto.WaiterId.HasValue)
+        if (dto.WaiterId.HasValue)
         {
             IUser waiter = operations.GetUserById(dto.WaiterId.Value);
 			editSession.ChangeOrderWaiter(newOrder, waiter);
@@ -403,7 +403,7 @@ var orders = SearchOrders(originName, externalId);
 
 						var modifierProduct = operations.GetProductById(modifier.Id);
 
-						DalrarelLogger.Info($"Добавляем модификатор " + modifierProduct.Name + ", группа " + (groupToAdd == null ? "no" : groupToAdd.Name) + ". Добавляем в заказ");
+						DalrarelLogger.Info("Добавляем модификатор " + modifierProduct.Name + ", группа " + (groupToAdd == null ? "no" : groupToAdd.Name) + ". Добавляем в заказ");
 
 					    editSession.AddOrderModifierItem(modifier.Quantity, modifierProduct, groupToAdd, newOrder, productItem);
 					}
