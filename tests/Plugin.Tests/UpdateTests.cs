@@ -63,14 +63,13 @@ namespace Plugin.Tests
                     {
                         HttpListenerContext context = listener.GetContext();
                         string path = context.Request.Url.AbsolutePath;
+                        // Only the first check is offered the version; later ones, which may still run
+                        // while the test ends, are offered the current one and write nothing.
+                        string version = path == InfoPath && Interlocked.Increment(ref infoRequests) > 1 ? "1" : offered;
                         byte[] body = path == InfoPath
-                            ? Encoding.UTF8.GetBytes("{\"result\":{\"pluginVersion\":\"" + offered + "\",\"developVersion\":\"7\",\"apiVersion\":\"8\"}}")
+                            ? Encoding.UTF8.GetBytes("{\"result\":{\"pluginVersion\":\"" + version + "\",\"developVersion\":\"7\",\"apiVersion\":\"8\"}}")
                             : path == InfoPath + "/" + offered + "/Resto.Front.Api.qualaTec.zip" ? zip
                             : Encoding.UTF8.GetBytes(md5 + "  Resto.Front.Api.qualaTec.zip\n");
-                        if (path == InfoPath)
-                        {
-                            Interlocked.Increment(ref infoRequests);
-                        }
                         context.Response.OutputStream.Write(body);
                         context.Response.Close();
                     }
